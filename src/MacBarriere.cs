@@ -177,7 +177,7 @@ internal static partial class MacBarriere
     private static bool Fuehre(
         nint selbst, BarriereAktion aktion, double zahl = 0, double zahl2 = 0, string? text = null)
         => Lies(selbst) is var (fenster, knoten, _) &&
-            fenster.Barriere.FuehreAus(knoten.Id, aktion, zahl, zahl2, text);
+            fenster.Barriere!.FuehreAus(knoten.Id, aktion, zahl, zahl2, text);
 
     // Zeile vor Position im Satz vor Stelle im Eltern.
     private static int StelleUnterGeschwistern(BarriereStand stand, BarriereKnoten k)
@@ -314,7 +314,7 @@ internal static partial class MacBarriere
         try
         {
             return Lies(selbst) is var (_, k, _)
-                ? ObjC.Text(MacBarriereUebersetzung.Rolle(k).Standard)
+                ? ObjC.Text(MacBarriereUebersetzung.Rolle(k).Rolle)
                 : ObjC.Text("AXUnknown"); // Fremdelement: kein NULL ans API
         }
         catch (Exception e) { Fange(e); return TextOderNull("AXUnknown"); }
@@ -411,7 +411,7 @@ internal static partial class MacBarriere
     {
         try
         {
-            return Lies(selbst) is var (_, k, _) ? Zahl(MacBarriereUebersetzung.Grenzen(k).Unten) : 0;
+            return Lies(selbst) is var (_, k, _) ? Zahl(MacBarriereUebersetzung.Grenzen(k).Von) : 0;
         }
         catch (Exception e) { Fange(e); return 0; }
     }
@@ -421,7 +421,7 @@ internal static partial class MacBarriere
     {
         try
         {
-            return Lies(selbst) is var (_, k, _) ? Zahl(MacBarriereUebersetzung.Grenzen(k).Oben) : 0;
+            return Lies(selbst) is var (_, k, _) ? Zahl(MacBarriereUebersetzung.Grenzen(k).Bis) : 0;
         }
         catch (Exception e) { Fange(e); return 0; }
     }

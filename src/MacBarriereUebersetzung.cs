@@ -155,7 +155,7 @@ internal static class MacBarriereUebersetzung
         {
             // Password fields report an empty string, so neither the text nor its length is
             // exposed.
-            return (MacWertArt.Zeichenkette, k.Kennwort ? "" : k.Wert, 0);
+            return (MacWertArt.Text, k.Kennwort ? "" : k.Wert, 0);
         }
         // Radio buttons and tab heads without a value pattern derive 1 or 0 from their Markiert
         // state.
@@ -209,7 +209,7 @@ internal static class MacBarriereUebersetzung
     /// <summary>
     /// Die AppKit-Mitteilungen, die ein Ereignis des Barrierebaums nach sich zieht.
     /// </summary>
-    public static void Mitteilungen(BarriereStand stand, BarriereEreignis e, List<(int Wurzel, string Name, string Text, int Hoeflichkeit)> ziel)
+    public static void Mitteilungen(BarriereStand stand, BarriereEreignis e, List<(int Wurzel, string Name, string? Text, int Hoeflichkeit)> ziel)
     {
         switch (e.Art)
         {

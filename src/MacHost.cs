@@ -254,7 +254,7 @@ public sealed class MacHost : IWellavikHost, IFensterHost
                     Ausnahmefalle.WirfAusstehende();
                     // Pending exceptions are thrown both before and after the dispatcher runs, so
                     // a callback fault is not hidden behind queued work.
-                    _dispatcher.Abarbeiten();
+                    _dispatcher!.Abarbeiten();
                     Ausnahmefalle.WirfAusstehende();
                 }
                 finally { ObjC.PoolZu(topf); }

@@ -39,7 +39,7 @@ internal sealed class MacMenueleiste : IMacMenuequelle, IDisposable
 
     public Menu? Menue => _menue;
 
-    public void Zeige(Menu menue)
+    public void Zeige(Menu? menue)
     {
         _menue = menue;
         // Cleared before the rebuild, so menus from the previous bar no longer match.

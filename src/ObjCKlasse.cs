@@ -13,7 +13,7 @@ internal static class ObjCKlasse
     /// Sucht die verlangte Klasse, und baut sie sonst aus der genannten Oberklasse, mit den angegebenen Methoden und
     /// Protokollen.
     /// </summary>
-    public static nint Baue(string name, string oberklasse, ReadOnlySpan<ObjCMethode> methoden, ReadOnlySpan<string> protokolle)
+    public static nint Baue(string name, string oberklasse, ReadOnlySpan<ObjCMethode> methoden, params ReadOnlySpan<string> protokolle)
     {
         // Eine bereits registrierte Klasse wird wiederverwendet.
         nint vorhanden = ObjC.Klasse(name);

@@ -19,6 +19,12 @@ internal struct ObjCSuper { public nint Empfaenger, Klasse; }
 
 internal enum MacWertArt : byte { Keiner, Text, Zahl }
 
+/// <summary>NSPaperOrientation von AppKit.</summary>
+internal enum NSPrintOrientation { Portrait = 0, Landscape = 1 }
+
+/// <summary>PDFPrintScalingMode von PDFKit.</summary>
+internal enum PDFPrintScalingMode { None = 0 }
+
 internal interface IMacMenuequelle
 {
     void Waehle(int id);

@@ -1,0 +1,8 @@
+namespace Wellavik.UI.Dienste;
+
+/// <summary>Die Arten von Systemansichten, die ein Fenster erzeugen kann.</summary>
+public enum Systemansichtsart
+{
+    Webinhalt,
+    Medienquelle,
+}
