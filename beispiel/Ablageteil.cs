@@ -1,0 +1,10 @@
+using Wellavik.UI.Controls;
+using Wellavik.UI.Hosts.MacOS;
+using Wellavik.UI.Hosts.Plattform;
+
+internal static class Ablageteil
+{
+    public static void Richte(IHostWindow fenster, Menu menue)
+    {
+    }
+}

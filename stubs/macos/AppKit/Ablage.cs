@@ -1,0 +1,9 @@
+// Stand-in for macOS: NSPasteboard, dragging in and out.
+namespace MacErsatz;
+
+public static class Ablage
+{
+    internal static void Baue()
+    {
+    }
+}

@@ -1,0 +1,35 @@
+// Stand-in for macOS: AppKit. Builds the AppKit classes at start and holds what they share.
+using System.Globalization;
+
+internal static partial class StartupHook
+{
+    static partial void BaueAppKit() { MacErsatz.AppKit.Baue(); }
+}
+
+namespace MacErsatz
+{
+    /// <summary>Die AppKit-Klassen des Ersatzes; jede Datei baut ihre Klassen selbst.</summary>
+    public static class AppKit
+    {
+        internal static void Baue()
+        {
+            Ansicht.Baue();
+            Fenster.Baue();
+            Anwendung.Baue();
+            Schirm.Baue();
+            // Die Teile der späteren Aufgaben ergänzen die Klassen oben, jede aus ihrer Datei.
+            Eingabe.Baue();
+            Menue.Baue();
+            Ablage.Baue();
+            Panele.Baue();
+            Medien.Baue();
+            Barriere.Baue();
+        }
+
+        /// <summary>Eine Zahl für die Zeilen des Bildschirms: ohne unnötige Nachkommastellen.</summary>
+        public static string Z(double wert) => wert.ToString("0.##", CultureInfo.InvariantCulture);
+
+        /// <summary>Eine Zahl aus der Bedienung.</summary>
+        public static double Zahl(string text) => double.Parse(text, CultureInfo.InvariantCulture);
+    }
+}

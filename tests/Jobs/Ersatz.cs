@@ -1,0 +1,37 @@
+using Wellavik.UI.Hosts.MacOS;
+using Xunit;
+
+namespace Wellavik.UI.Tests.Jobs;
+
+/// <summary>Die Läufe auf dem Stand-in für macOS teilen sich den Prozess und laufen nacheinander.</summary>
+[CollectionDefinition(Name, DisableParallelization = true)]
+public sealed class Ersatz
+{
+    public const string Name = "macOS-Ersatz";
+
+    /// <summary>
+    /// Startet den echten <see cref="MacHost"/> mit <paramref name="start"/> und der Bedienung; gibt
+    /// zurück, was der Stand-in und das Programm ausgegeben haben, sobald das letzte Fenster zu ist.
+    /// </summary>
+    public static string Lauf(string bedienung, Action<MacHost> start)
+    {
+        // Der Testthread gilt als Hauptthread (entwurf.md: IstHauptthread ist für Tests austauschbar).
+        MacRegeln.IstHauptthread = () => true;
+        Environment.SetEnvironmentVariable("MACOS_BEDIENUNG", null);
+        var (ein, aus) = (Console.In, Console.Out);
+        var text = new StringWriter();
+        Console.SetIn(new StringReader(bedienung));
+        Console.SetOut(text);
+        try
+        {
+            var host = new MacHost();
+            host.Starte(() => start(host));
+        }
+        finally
+        {
+            Console.SetIn(ein);
+            Console.SetOut(aus);
+        }
+        return text.ToString();
+    }
+}
