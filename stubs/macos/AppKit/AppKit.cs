@@ -17,6 +17,7 @@ namespace MacErsatz
             Fenster.Baue();
             Anwendung.Baue();
             Schirm.Baue();
+            Bildobjekt.Baue();
             // Die Teile der späteren Aufgaben ergänzen die Klassen oben, jede aus ihrer Datei.
             Eingabe.Baue();
             Menue.Baue();
