@@ -39,12 +39,8 @@ public class PdfDruckTests
             Assert.Equal(2, seiten.Length);
             var (breite, hoehe, farbe) = seiten[0];
             Assert.Equal((72, 36), (breite, hoehe));
-            Assert.Equal(((byte)255, (byte)0, (byte)0), farbe(9, 9));
-            Assert.Equal(((byte)255, (byte)255, (byte)255), farbe(27, 9));
-            Assert.Equal(((byte)127, (byte)127, (byte)255), farbe(45, 9));
-            Assert.Equal(((byte)0, (byte)255, (byte)0), farbe(63, 9));
-            Assert.Equal(((byte)0, (byte)0, (byte)0), farbe(63, 27));
-            Assert.Equal((72, 36, ((byte)255, (byte)255, (byte)255)), (seiten[1].Breite, seiten[1].Hoehe, seiten[1].Farbe(36, 18)));
+            Assert.Equal([0xFF0000, 0xFFFFFF, 0x7F7FFF, 0x00FF00, 0x000000], new[] { (9, 9), (27, 9), (45, 9), (63, 9), (63, 27) }.Select(p => farbe(p.Item1, p.Item2)));
+            Assert.Equal((72, 36, 0xFFFFFF), (seiten[1].Breite, seiten[1].Hoehe, seiten[1].Farbe(36, 18)));
         }
         finally { ordner.Delete(true); }
 
@@ -52,7 +48,7 @@ public class PdfDruckTests
     }
 
     /// <summary>Liest ein binäres PPM (P6, 8 Bit).</summary>
-    private static (int Breite, int Hoehe, Func<int, int, (byte, byte, byte)> Farbe) Ppm(string pfad)
+    private static (int Breite, int Hoehe, Func<int, int, int> Farbe) Ppm(string pfad)
     {
         var bytes = File.ReadAllBytes(pfad);
         var kopf = Encoding.ASCII.GetString(bytes, 0, 20).Split((char[])[' ', '\n'], 5);
@@ -61,7 +57,7 @@ public class PdfDruckTests
         return (breite, int.Parse(kopf[2]), (x, y) =>
         {
             var i = start + (y * breite + x) * 3;
-            return (bytes[i], bytes[i + 1], bytes[i + 2]);
+            return bytes[i] << 16 | bytes[i + 1] << 8 | bytes[i + 2];
         });
     }
 }

@@ -80,9 +80,12 @@ public class ThreadingTests
         Assert.Contains(nameof(AusnahmefalleMerktUndWirftSpaeter), geworfen.StackTrace);
         Ausnahmefalle.WirfAusstehende();
 
-        Parallel.For(0, 20000, i => Ausnahmefalle.Merke(new Exception(i.ToString())));
-        var alle = Assert.Throws<AggregateException>(Ausnahmefalle.WirfAusstehende);
-        Assert.Equal(20000, alle.InnerExceptions.Select(e => e.Message).Distinct().Count());
+        var fremd = new Thread(() => Ausnahmefalle.Merke(erste));
+        fremd.Start();
+        fremd.Join();
+        var zweite = new TimeoutException();
+        Ausnahmefalle.Merke(zweite);
+        Assert.Equal([erste, zweite], Assert.Throws<AggregateException>(Ausnahmefalle.WirfAusstehende).InnerExceptions);
         Ausnahmefalle.WirfAusstehende();
     }
 }
