@@ -50,9 +50,9 @@ internal abstract class MacSystemansicht : ISystemansicht
 
         // The container covers only the visible part, and the inner view is offset within it.
         // Example: with lage.X = 100 and sichtbar.X = 120, the inner view sits at -20, so 20
-        // points are cut off on the left.
+        // points are cut off on the left. The container is not flipped: y counts from its bottom edge.
         ObjC.IdRechteck(_behaelter, SelSetFrame, new CGRect(new CGPoint(sichtbar.X, sichtbar.Y), new CGSize(sichtbar.Width, sichtbar.Height)));
-        ObjC.IdRechteck(Ansicht, SelSetFrame, new CGRect(new CGPoint(lage.X - sichtbar.X, lage.Y - sichtbar.Y), new CGSize(lage.Width, lage.Height)));
+        ObjC.IdRechteck(Ansicht, SelSetFrame, new CGRect(new CGPoint(lage.X - sichtbar.X, sichtbar.Y + sichtbar.Height - lage.Y - lage.Height), new CGSize(lage.Width, lage.Height)));
     }
 
     protected virtual void Freigeben() { }

@@ -219,14 +219,12 @@ public static unsafe partial class Laufzeit
     static void _Block_release(nint block) => BlockFrei(block);
 
     [UnmanagedCallersOnly]
-    static void NSAccessibilityPostNotification(nint element, nint name)
-        => Zeige($"Barriere-Mitteilung {LiesText(name)} an {Klassenname(element)}");
+    static void NSAccessibilityPostNotification(nint element, nint name) => Barriere.Poste(element, name, 0);
 
     [UnmanagedCallersOnly]
     static void NSAccessibilityPostNotificationWithUserInfo(nint element, nint name, nint info)
-        => Zeige($"Barriere-Mitteilung {LiesText(name)} an {Klassenname(element)}");
+        => Barriere.Poste(element, name, info);
 
     [UnmanagedCallersOnly]
-    static nint NSAccessibilityRoleDescription(nint rolle, nint unterrolle)
-        => Text((LiesText(rolle) ?? "").Replace("AX", "").ToLowerInvariant());
+    static nint NSAccessibilityRoleDescription(nint rolle, nint unterrolle) => Barriere.Beschreibung(rolle, unterrolle);
 }

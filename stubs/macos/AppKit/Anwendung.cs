@@ -7,6 +7,11 @@ public sealed class Ereignis : Objekt
     public nint Typ, Flags, Fensternummer;
     public Punkt Lage;
     public double Zeit;
+    // Maus, Rad und Tasten (Eingabe.cs).
+    public nint Knopf, Code;
+    public double Dx, Dy;
+    public bool Fein, Wiederholung;
+    public string Zeichen = "", Ohne = "";
 }
 
 public static class Anwendung

@@ -58,6 +58,15 @@ public static class Bedienung
     }
 
     /// <summary>
+    /// Ein modaler Dialog (runModal, runOperation): führt die nächsten Zeilen selbst aus, bis er
+    /// beantwortet ist oder die Zeilen aus sind.
+    /// </summary>
+    public static void Modal(Func<bool> beantwortet)
+    {
+        while (!beantwortet() && NaechsteZeile() is { } zeile) Laufzeit.ImPool(() => Fuehre(zeile));
+    }
+
+    /// <summary>
     /// Die nächste Zeile ohne Kommentar (<c>#</c> am Anfang oder nach Leerraum), oder null. Ohne
     /// MACOS_BEDIENUNG gilt das jeweilige Console.In (Tests setzen es mit Console.SetIn).
     /// </summary>
