@@ -1,7 +1,7 @@
 /* Stand-in for macOS: the native part, loaded with LD_PRELOAD.
    It answers dlopen of the macOS paths with itself, holds the objc_msgSend trampolines, and exports
    the C functions and data symbols of macOS. Each function jumps through a pointer that the managed
-   part (MacErsatz.dll, a startup hook) sets with macos_setze at start. */
+   part (MacErsatz.dll, a startup hook) fills through macos_starte at start. */
 #define _GNU_SOURCE
 #include <dlfcn.h>
 #include <stdint.h>
@@ -26,12 +26,11 @@ INTERN(ZEIGER) FUNKTIONEN(ZEIGER)
 #define EINTRAG(n) { #n, &z_##n },
 static const struct { const char *name; void **zeiger; } tafel[] = { INTERN(EINTRAG) FUNKTIONEN(EINTRAG) };
 
-/* Called by the managed part: sets the target of one forwarding function. */
-void macos_setze(const char *name, void *wert)
+/* Called by the managed part: gib(name) is the target of each forwarding function. */
+void macos_starte(void *(*gib)(const char *))
 {
     for (size_t i = 0; i < sizeof tafel / sizeof tafel[0]; i++)
-        if (strcmp(tafel[i].name, name) == 0)
-            *tafel[i].zeiger = wert;
+        *tafel[i].zeiger = gib(tafel[i].name);
 }
 
 #if defined(__x86_64__)
@@ -123,9 +122,8 @@ void *dlopen(const char *pfad, int flags)
     if (pfad && ((strncmp(pfad, "/usr/lib/lib", 12) == 0 && strstr(pfad, ".dylib"))
             || strncmp(pfad, "/System/Library/Frameworks/", 27) == 0)) {
         Dl_info info;
-        dladdr((void *)macos_setze, &info);
-        void *h = echt(info.dli_fname, RTLD_LAZY | RTLD_NOLOAD);
-        return h ? h : echt(NULL, RTLD_LAZY);
+        dladdr((void *)macos_starte, &info);
+        return echt(info.dli_fname, RTLD_LAZY | RTLD_NOLOAD);
     }
     return echt(pfad, flags);
 }
