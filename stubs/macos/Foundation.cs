@@ -72,16 +72,12 @@ public static unsafe partial class Laufzeit
 {
     static void BaueFoundation(nint h)
     {
-        var o = Klasse("NSObject", null);
+        var o = NeueKlasse("NSObject", null);
         o.Meta.Gib("alloc", (s, a) => Neu(s));
         o.Gib("init", (s, a) => s);
         o.Gib("retain", (s, a) =>
         {
-            if (Von(s) is { } x)
-            {
-                x.Zaehler++;
-            }
-
+            Von(s)?.Zaehler += 1;
             return s;
         });
         o.Tu("release", (s, a) => Loese(s));
