@@ -1,11 +1,11 @@
 // Stand-in for macOS: Foundation (NSObject, NSString, NSArray, NSNumber, NSDictionary, NSData, NSDate,
-// NSURL, NSError, NSNotification, NSRunLoop, NSTimer) and the NSString constants.
+// NSURL, NSError, NSNotification, NSRunLoop) and the NSString constants.
 using System.Runtime.InteropServices;
 using System.Text;
 
 namespace MacErsatz;
 
-/// <summary>NSString und NSAttributedString.</summary>
+/// <summary>NSString.</summary>
 public class Zeichenkette : Objekt
 {
     public string Wert = "";
@@ -56,18 +56,6 @@ public class Fehlerobjekt : Objekt
     public string Text = "";
 }
 
-/// <summary>NSNotification; hält Name und Objekt.</summary>
-public class Meldung : Objekt
-{
-    public nint Name, Absender;
-
-    protected internal override void Freigeben()
-    {
-        Laufzeit.Lass(Name);
-        Laufzeit.Lass(Absender);
-    }
-}
-
 public static unsafe partial class Laufzeit
 {
     static void BaueFoundation(nint h)
@@ -83,7 +71,6 @@ public static unsafe partial class Laufzeit
         o.Tu("release", (s, a) => Loese(s));
         o.Gib("autorelease", (s, a) => Spaeter(s));
         o.Gib("respondsToSelector:", (s, a) => Versteht(s, a.A));
-        o.Gib("isEqual:", (s, a) => s == a.A);
 
         var text = Klasse<Zeichenkette>("NSString", "NSObject");
         text.Meta.Gib("string", (s, a) => Text(""));
@@ -93,16 +80,6 @@ public static unsafe partial class Laufzeit
             return s;
         });
         text.Gib("UTF8String", (s, a) => Von<Zeichenkette>(s).Utf8());
-        text.Gib("length", (s, a) => (nint)Von<Zeichenkette>(s).Wert.Length);
-        text.Gib("isEqual:", (s, a) => Gleich(s, a.A));
-        text.Gib("isEqualToString:", (s, a) => Gleich(s, a.A));
-        var attr = Klasse<Zeichenkette>("NSAttributedString", "NSObject");
-        attr.Gib("initWithString:", (s, a) =>
-        {
-            Von<Zeichenkette>(s).Wert = LiesText(a.A) ?? "";
-            return s;
-        });
-        attr.Gib("string", (s, a) => Text(Von<Zeichenkette>(s).Wert));
 
         var feld = Klasse<Reihe>("NSArray", "NSObject");
         feld.Meta.Gib("array", (s, a) => Spaeter(Neu(s)));
@@ -113,10 +90,9 @@ public static unsafe partial class Laufzeit
         Klasse("NSMutableArray", "NSArray").Tu("addObject:", (s, a) => Von<Reihe>(s).Eintraege.Add(Behalte(a.A)));
 
         var zahl = Klasse<Zahlwert>("NSNumber", "NSObject");
-        zahl.Meta.Gib("numberWithDouble:", (s, a) => Zahl(s, a.F0));
-        zahl.Meta.Gib("numberWithInteger:", (s, a) => Zahl(s, a.A));
+        zahl.Meta.Gib("numberWithDouble:", (s, a) => Spaeter(Neu(s, new Zahlwert { Wert = a.F0 })));
+        zahl.Meta.Gib("numberWithInteger:", (s, a) => Spaeter(Neu(s, new Zahlwert { Wert = a.A })));
         zahl.Gib("doubleValue", (s, a) => Von<Zahlwert>(s).Wert);
-        zahl.Gib("integerValue", (s, a) => (nint)Von<Zahlwert>(s).Wert);
 
         var wb = Klasse<Woerterbuch>("NSDictionary", "NSObject");
         wb.Meta.Gib("dictionaryWithObjects:forKeys:count:", (s, a) =>
@@ -129,17 +105,11 @@ public static unsafe partial class Laufzeit
 
             return Spaeter(w.Adresse);
         });
-        wb.Gib("objectForKey:", (s, a) => Von<Woerterbuch>(s).Paare.Find(p => Gleich(p.Schluessel, a.A)).Wert);
+        wb.Gib("objectForKey:", (s, a) => Von<Woerterbuch>(s).Paare.Find(p => LiesText(p.Schluessel) == LiesText(a.A)).Wert);
         wb.Gib("count", (s, a) => (nint)Von<Woerterbuch>(s).Paare.Count);
 
-        var daten = Klasse<Datenblock>("NSData", "NSObject");
-        daten.Meta.Gib("dataWithBytes:length:", (s, a) =>
-        {
-            var d = Von<Datenblock>(Neu(s));
-            d.Bytes = new ReadOnlySpan<byte>((void*)a.A, (int)a.B).ToArray();
-            return Spaeter(d.Adresse);
-        });
-        daten.Gib("length", (s, a) => (nint)Von<Datenblock>(s).Bytes.Length);
+        Klasse<Datenblock>("NSData", "NSObject").Meta.Gib("dataWithBytes:length:",
+            (s, a) => Spaeter(Neu(s, new Datenblock { Bytes = new ReadOnlySpan<byte>((void*)a.A, (int)a.B).ToArray() })));
 
         nint fern = 0, schleife = 0;
         Klasse("NSDate", "NSObject").Meta.Gib("distantFuture", (s, a) => fern != 0 ? fern : fern = Neu(s));
@@ -154,10 +124,7 @@ public static unsafe partial class Laufzeit
         url.Gib("path", (s, a) => Text(Von<Url>(s).Pfad));
 
         Klasse<Fehlerobjekt>("NSError", "NSObject").Gib("localizedDescription", (s, a) => Text(Von<Fehlerobjekt>(s).Text));
-
-        var meldung = Klasse<Meldung>("NSNotification", "NSObject");
-        meldung.Gib("name", (s, a) => Von<Meldung>(s).Name);
-        meldung.Gib("object", (s, a) => Von<Meldung>(s).Absender);
+        Klasse("NSNotification", "NSObject");
 
         BaueZeitgeber();
         BaueGrafik();
@@ -186,53 +153,23 @@ public static unsafe partial class Laufzeit
         return Spaeter(r.Adresse);
     }
 
-    static nint Zahl(nint klasse, double wert)
-    {
-        var z = Von<Zahlwert>(Neu(klasse));
-        z.Wert = wert;
-        return Spaeter(z.Adresse);
-    }
-
     /// <summary>Ein NSString, der nie freigegeben wird.</summary>
-    public static nint Konstante(string wert)
-    {
-        var t = Neu<Zeichenkette>("NSString");
-        t.Wert = wert;
-        return t.Adresse;
-    }
+    public static nint Konstante(string wert) => Neu("NSString", new Zeichenkette { Wert = wert });
 
     /// <summary>Ein autoreleased NSString.</summary>
     public static nint Text(string wert) => Spaeter(Konstante(wert));
 
-    /// <summary>Der Text eines NSString oder NSAttributedString; nil gibt null.</summary>
+    /// <summary>Der Text eines NSString; nil gibt null.</summary>
     public static string? LiesText(nint obj) => (Von(obj) as Zeichenkette)?.Wert;
-
-    /// <summary>Gleich als Objekt oder als Texte gleichen Werts.</summary>
-    public static bool Gleich(nint a, nint b) => a == b || (Von(a) is Zeichenkette x && Von(b) is Zeichenkette y && x.Wert == y.Wert);
 
     public static nint Feld(params nint[] eintraege) => FeldAus(Finde("NSArray")!.Adresse, eintraege);
 
     public static IReadOnlyList<nint> Eintraege(nint feld) => Von<Reihe>(feld).Eintraege;
 
-    public static nint Adresse(string wert)
-    {
-        var u = Neu<Url>("NSURL");
-        u.Wert = wert;
-        return Spaeter(u.Adresse);
-    }
+    public static nint Adresse(string wert) => Spaeter(Neu("NSURL", new Url { Wert = wert }));
 
-    public static nint Fehler(string text)
-    {
-        var f = Neu<Fehlerobjekt>("NSError");
-        f.Text = text;
-        return Spaeter(f.Adresse);
-    }
+    public static nint Fehler(string text) => Spaeter(Neu("NSError", new Fehlerobjekt { Text = text }));
 
-    public static nint Mitteilung(string name, nint objekt)
-    {
-        var m = Neu<Meldung>("NSNotification");
-        m.Name = Behalte(Text(name));
-        m.Absender = Behalte(objekt);
-        return Spaeter(m.Adresse);
-    }
+    /// <summary>Eine NSNotification; ihr Empfänger fragt nicht nach Name und Objekt.</summary>
+    public static nint Mitteilung(string name, nint objekt) => Spaeter(Neu("NSNotification"));
 }
