@@ -8,7 +8,7 @@ namespace MacErsatz;
 public class Zeitgeber : Objekt
 {
     public double Abstand, Faellig;
-    public nint Ziel, Selektor, Info;
+    public nint Ziel, Selektor;
     public bool Wiederholen;
 
     internal void Beende()
@@ -16,7 +16,6 @@ public class Zeitgeber : Objekt
         if (Laufzeit.ZeitgeberListe.Remove(this))
         {
             Laufzeit.Lass(Ziel);
-            Laufzeit.Lass(Info);
             Laufzeit.Lass(Adresse);
         }
     }
@@ -37,8 +36,7 @@ public static unsafe partial class Laufzeit
         lock (_arbeit)
         {
             _arbeit.Enqueue((funktion, kontext));
-            _geweckt = true;
-            Monitor.PulseAll(_arbeit);
+            Wecke();
         }
     }
 
@@ -53,7 +51,7 @@ public static unsafe partial class Laufzeit
     }
 
     /// <summary>Wartet höchstens so lange (echte Zeit) auf Arbeit für die Hauptschlange oder Wecke.</summary>
-    public static bool Warte(double sekunden)
+    public static void Warte(double sekunden)
     {
         lock (_arbeit)
         {
@@ -62,29 +60,22 @@ public static unsafe partial class Laufzeit
                 Monitor.Wait(_arbeit, TimeSpan.FromSeconds(sekunden));
             }
 
-            var geweckt = _geweckt;
             _geweckt = false;
-            return geweckt;
         }
     }
 
     /// <summary>Führt die Arbeit aus, die jetzt in der Hauptschlange steht, jede in ihrem Pool.</summary>
     public static void ArbeiteAb()
     {
-        int n;
+        (nint Funktion, nint Kontext)[] jetzt;
         lock (_arbeit)
         {
-            n = _arbeit.Count;
+            jetzt = _arbeit.ToArray();
+            _arbeit.Clear();
         }
 
-        for (; n > 0; n--)
+        foreach (var a in jetzt)
         {
-            (nint Funktion, nint Kontext) a;
-            lock (_arbeit)
-            {
-                a = _arbeit.Dequeue();
-            }
-
             ImPool(() => ((delegate* unmanaged<nint, void>)a.Funktion)(a.Kontext));
         }
     }
@@ -118,8 +109,7 @@ public static unsafe partial class Laufzeit
         k.Meta.Gib("scheduledTimerWithTimeInterval:target:selector:userInfo:repeats:", (s, a) =>
         {
             var z = Von<Zeitgeber>(Neu(s));
-            (z.Abstand, z.Faellig, z.Ziel, z.Selektor, z.Info, z.Wiederholen)
-                = (a.F0, Jetzt + a.F0, Behalte(a.A), a.B, Behalte(a.C), (byte)a.D != 0);
+            (z.Abstand, z.Faellig, z.Ziel, z.Selektor, z.Wiederholen) = (a.F0, Jetzt + a.F0, Behalte(a.A), a.B, (byte)a.D != 0);
             ZeitgeberListe.Add(z);
             return z.Adresse;
         });
@@ -127,13 +117,11 @@ public static unsafe partial class Laufzeit
     }
 
     const int BlockFreizugeben = 1 << 24, BlockMitHelfern = 1 << 25, BlockGlobal = 1 << 28;
-    static nint _heapBlock, _beschreibung;
-    static readonly Dictionary<nint, Action<nint>> _bloecke = new();
+    static nint _heapBlock;
 
     static void BaueBloecke(nint h)
     {
         var k = Klasse("NSBlock", "NSObject");
-        k.Gib("copy", (s, a) => BlockKopie(s));
         k.Gib("retain", (s, a) => BlockKopie(s));
         k.Tu("release", (s, a) => BlockFrei(s));
         foreach (var n in new[] { "Global", "Stack", "Malloc" })
@@ -142,8 +130,6 @@ public static unsafe partial class Laufzeit
         }
 
         _heapBlock = NativeLibrary.GetExport(h, "_NSConcreteMallocBlock");
-        _beschreibung = (nint)NativeMemory.AllocZeroed(16);
-        ((nint*)_beschreibung)[1] = 32;
     }
 
     /// <summary>_Block_copy: ein Stapelblock wird auf den Heap kopiert, ein Heapblock gezählt.</summary>
@@ -189,28 +175,12 @@ public static unsafe partial class Laufzeit
             ((delegate* unmanaged<nint*, void>)((nint*)b[3])[3])(b);
         }
 
-        _bloecke.Remove(block);
         NativeMemory.Free(b);
     }
 
-    /// <summary>Ruft invoke(block, a, b) im eigenen Pool.</summary>
-    public static void RufeBlock(nint block, nint a, nint b = 0)
-        => ImPool(() => ((delegate* unmanaged<nint, nint, nint, void>)((nint*)block)[2])(block, a, b));
-
-    /// <summary>Ein Heapblock (Zähler 1), dessen invoke(block, arg) die Wirkung ruft.</summary>
-    public static nint Block(Action<nint> wirkung)
-    {
-        var b = (nint*)NativeMemory.AllocZeroed(32);
-        b[0] = _heapBlock;
-        ((int*)b)[2] = BlockFreizugeben | 2;
-        b[2] = Zeiger(nameof(BlockAufruf));
-        b[3] = _beschreibung;
-        _bloecke[(nint)b] = wirkung;
-        return (nint)b;
-    }
-
-    [UnmanagedCallersOnly]
-    static void BlockAufruf(nint block, nint arg) => _bloecke[block](arg);
+    /// <summary>Ruft invoke(block, arg) im eigenen Pool.</summary>
+    public static void RufeBlock(nint block, nint arg)
+        => ImPool(() => ((delegate* unmanaged<nint, nint, void>)((nint*)block)[2])(block, arg));
 
     [UnmanagedCallersOnly]
     static nint _Block_copy(nint block) => BlockKopie(block);
