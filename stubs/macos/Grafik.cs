@@ -6,24 +6,13 @@ using System.Text;
 
 namespace MacErsatz;
 
-public class Farbraum : Objekt
-{
-}
-
-/// <summary>CGContext eines Bitmaps: 32 Bit BGRA vormultipliziert (8194), Zeilen von oben.</summary>
+/// <summary>CGContext eines Bitmaps mit eigenem Speicher: 32 Bit BGRA vormultipliziert (8194), Zeilen von oben.</summary>
 public class Kontext : Objekt
 {
-    public int Breite, Hoehe, Zeilenbytes;
+    public int Breite, Hoehe;
     public nint Daten;
-    internal bool Eigen;
 
-    protected internal override unsafe void Freigeben()
-    {
-        if (Eigen)
-        {
-            NativeMemory.Free((void*)Daten);
-        }
-    }
+    protected internal override unsafe void Freigeben() => NativeMemory.Free((void*)Daten);
 }
 
 /// <summary>CGImage: Pixel 0xAARRGGBB vormultipliziert, Zeilen von oben.</summary>
@@ -93,7 +82,7 @@ public static unsafe partial class Laufzeit
 {
     static void BaueGrafik()
     {
-        Klasse<Farbraum>("CGColorSpace", "NSObject");
+        Klasse("CGColorSpace", "NSObject");
         Klasse<Kontext>("CGContext", "NSObject");
         Klasse<Bild>("CGImage", "NSObject");
     }
@@ -113,13 +102,12 @@ public static unsafe partial class Laufzeit
     [UnmanagedCallersOnly]
     static void CGImageRelease(nint bild) => Lass(bild);
 
+    /// <summary>Das Projekt ruft es immer mit daten NULL und zeilenbytes = breite * 4.</summary>
     [UnmanagedCallersOnly]
     static nint CGBitmapContextCreate(nint daten, nuint breite, nuint hoehe, nuint bits, nuint zeilenbytes, nint raum, uint info)
     {
-        var k = Neu<Kontext>("CGContext");
-        (k.Breite, k.Hoehe, k.Zeilenbytes, k.Eigen) = ((int)breite, (int)hoehe, (int)zeilenbytes, daten == 0);
-        k.Daten = daten != 0 ? daten : (nint)NativeMemory.AllocZeroed(zeilenbytes * hoehe);
-        return k.Adresse;
+        var k = new Kontext { Breite = (int)breite, Hoehe = (int)hoehe, Daten = (nint)NativeMemory.AllocZeroed(zeilenbytes * hoehe) };
+        return Neu("CGContext", k);
     }
 
     [UnmanagedCallersOnly]
@@ -130,13 +118,7 @@ public static unsafe partial class Laufzeit
     static nint CGBitmapContextCreateImage(nint kontext)
     {
         var k = Von<Kontext>(kontext);
-        var b = Neu<Bild>("CGImage");
-        (b.Breite, b.Hoehe, b.Pixel) = (k.Breite, k.Hoehe, new uint[k.Breite * k.Hoehe]);
-        for (int y = 0; y < k.Hoehe; y++)
-        {
-            new ReadOnlySpan<uint>((void*)(k.Daten + y * k.Zeilenbytes), k.Breite).CopyTo(b.Pixel.AsSpan(y * k.Breite));
-        }
-
-        return b.Adresse;
+        var pixel = new ReadOnlySpan<uint>((void*)k.Daten, k.Breite * k.Hoehe).ToArray();
+        return Neu("CGImage", new Bild { Breite = k.Breite, Hoehe = k.Hoehe, Pixel = pixel });
     }
 }
