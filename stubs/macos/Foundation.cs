@@ -106,7 +106,6 @@ public static unsafe partial class Laufzeit
             return Spaeter(w.Adresse);
         });
         wb.Gib("objectForKey:", (s, a) => Von<Woerterbuch>(s).Paare.Find(p => LiesText(p.Schluessel) == LiesText(a.A)).Wert);
-        wb.Gib("count", (s, a) => (nint)Von<Woerterbuch>(s).Paare.Count);
 
         Klasse<Datenblock>("NSData", "NSObject").Meta.Gib("dataWithBytes:length:",
             (s, a) => Spaeter(Neu(s, new Datenblock { Bytes = new ReadOnlySpan<byte>((void*)a.A, (int)a.B).ToArray() })));
@@ -135,8 +134,7 @@ public static unsafe partial class Laufzeit
             ("NSPasteboardTypeString", "public.utf8-plain-text"), ("NSPasteboardTypeHTML", "public.html"),
             ("NSPasteboardTypeRTF", "public.rtf"), ("AVLayerVideoGravityResizeAspect", "AVLayerVideoGravityResizeAspect"),
             ("AVLayerVideoGravityResizeAspectFill", "AVLayerVideoGravityResizeAspectFill"),
-            ("AVLayerVideoGravityResize", "AVLayerVideoGravityResize"),
-            ("NSAccessibilityAnnouncementKey", "AXAnnouncementKey"), ("NSAccessibilityPriorityKey", "AXPriorityKey") })
+            ("AVLayerVideoGravityResize", "AVLayerVideoGravityResize") })
         {
             *(nint*)NativeLibrary.GetExport(h, name) = Konstante(wert);
         }

@@ -116,7 +116,7 @@ public static unsafe partial class Laufzeit
         k.Tu("invalidate", (s, a) => Von<Zeitgeber>(s).Beende());
     }
 
-    const int BlockFreizugeben = 1 << 24, BlockMitHelfern = 1 << 25, BlockGlobal = 1 << 28;
+    const int BlockFreizugeben = 1 << 24, BlockMitHelfern = 1 << 25;
     static nint _heapBlock;
 
     static void BaueBloecke(nint h)
@@ -124,7 +124,7 @@ public static unsafe partial class Laufzeit
         var k = Klasse("NSBlock", "NSObject");
         k.Gib("retain", (s, a) => BlockKopie(s));
         k.Tu("release", (s, a) => BlockFrei(s));
-        foreach (var n in new[] { "Global", "Stack", "Malloc" })
+        foreach (var n in new[] { "Stack", "Malloc" })
         {
             NeueKlasse("__NS" + n + "Block", k, NativeLibrary.GetExport(h, "_NSConcrete" + n + "Block"));
         }
@@ -137,11 +137,6 @@ public static unsafe partial class Laufzeit
     {
         var b = (nint*)block;
         var flags = (int*)(block + 8);
-        if (block == 0 || (*flags & BlockGlobal) != 0)
-        {
-            return block;
-        }
-
         if ((*flags & BlockFreizugeben) != 0)
         {
             Interlocked.Add(ref *flags, 2);
@@ -165,7 +160,7 @@ public static unsafe partial class Laufzeit
     public static void BlockFrei(nint block)
     {
         var b = (nint*)block;
-        if (block == 0 || (((int*)b)[2] & BlockFreizugeben) == 0 || (Interlocked.Add(ref ((int*)b)[2], -2) & 0xfffe) != 0)
+        if ((((int*)b)[2] & BlockFreizugeben) == 0 || (Interlocked.Add(ref ((int*)b)[2], -2) & 0xfffe) != 0)
         {
             return;
         }

@@ -83,10 +83,9 @@ __asm__(".text\n"
 /* Data symbols: the managed part writes the NSString constants and reads the addresses. */
 void *kCGColorSpaceSRGB, *NSDefaultRunLoopMode, *NSRunLoopCommonModes, *NSPasteboardTypeString,
     *NSPasteboardTypeHTML, *NSPasteboardTypeRTF, *AVLayerVideoGravityResizeAspect,
-    *AVLayerVideoGravityResizeAspectFill, *AVLayerVideoGravityResize, *NSAccessibilityAnnouncementKey,
-    *NSAccessibilityPriorityKey;
+    *AVLayerVideoGravityResizeAspectFill, *AVLayerVideoGravityResize;
 void *_dispatch_main_q[16];
-void *_NSConcreteGlobalBlock[32], *_NSConcreteStackBlock[32], *_NSConcreteMallocBlock[32];
+void *_NSConcreteStackBlock[32], *_NSConcreteMallocBlock[32];
 
 /* 1 only on the initial thread, where .NET runs Main. */
 int pthread_main_np(void)
