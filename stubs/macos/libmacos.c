@@ -23,14 +23,11 @@
 #define ZEIGER(n) __attribute__((used)) static void *z_##n;
 INTERN(ZEIGER) FUNKTIONEN(ZEIGER)
 
-#define EINTRAG(n) { #n, &z_##n },
-static const struct { const char *name; void **zeiger; } tafel[] = { INTERN(EINTRAG) FUNKTIONEN(EINTRAG) };
-
 /* Called by the managed part: gib(name) is the target of each forwarding function. */
+#define SETZE(n) z_##n = gib(#n);
 void macos_starte(void *(*gib)(const char *))
 {
-    for (size_t i = 0; i < sizeof tafel / sizeof tafel[0]; i++)
-        *tafel[i].zeiger = gib(tafel[i].name);
+    INTERN(SETZE) FUNKTIONEN(SETZE)
 }
 
 #if defined(__x86_64__)
