@@ -45,13 +45,7 @@ public static class Ansicht
 {
     internal static void Baue()
     {
-        // Die Grundlage jeder Ansicht und jedes Fensters: Ereignisse ohne Empfänger verpuffen.
-        var r = Laufzeit.Klasse("NSResponder", "NSObject");
-        foreach (var sel in ("mouseDown: mouseUp: mouseDragged: mouseMoved: mouseEntered: mouseExited: " +
-                 "rightMouseDown: rightMouseUp: rightMouseDragged: otherMouseDown: otherMouseUp: " +
-                 "otherMouseDragged: scrollWheel: keyDown: keyUp: flagsChanged: cursorUpdate:").Split(' '))
-            r.Tu(sel, (s, a) => { });
-        r.Gib("acceptsFirstResponder", (s, a) => false);
+        Laufzeit.Klasse("NSResponder", "NSObject");
 
         var k = Laufzeit.Klasse<AnsichtZustand>("NSView", "NSResponder");
         k.Gib("initWithFrame:", (s, a) => { Von(s).Rahmen = a.Rechteck; return s; });
@@ -72,7 +66,6 @@ public static class Ansicht
             Von(a.A).Ober = s;
         });
         k.Tu("removeFromSuperview", (s, a) => Loese(s));
-        k.Gib("window", (s, a) => Fenster(s));
         k.Tu("addTrackingArea:", (s, a) => { Laufzeit.Behalte(a.A); Von(s).Verfolgung.Add(a.A); });
         k.Tu("registerForDraggedTypes:", (s, a) =>
         {
@@ -80,7 +73,6 @@ public static class Ansicht
             foreach (var t in Laufzeit.Eintraege(a.A)) Von(s).Ziehtypen.Add(Laufzeit.LiesText(t) ?? "");
         });
         k.Gib("isFlipped", (s, a) => false);
-        k.Gib("acceptsFirstMouse:", (s, a) => false);
         k.Tu("viewDidChangeEffectiveAppearance", (s, a) => { });
         // Nur aus Fensterkoordinaten (fromView: nil), wie der Host es verlangt.
         k.Gib("convertPoint:fromView:", (s, a) =>

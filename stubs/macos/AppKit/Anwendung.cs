@@ -33,7 +33,6 @@ public static class Anwendung
         k.Meta.Gib("sharedApplication", (s, a) => Geteilt != 0 ? Geteilt : Geteilt = Laufzeit.Neu("NSApplication"));
         k.Gib("setActivationPolicy:", (s, a) => true);
         k.Tu("setDelegate:", (s, a) => Delegat = a.A);
-        k.Gib("delegate", (s, a) => Delegat);
         k.Tu("finishLaunching", (s, a) =>
         {
             if (Delegat != 0 && Laufzeit.Versteht(Delegat, "applicationDidFinishLaunching:"))

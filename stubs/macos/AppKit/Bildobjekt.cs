@@ -19,6 +19,5 @@ public sealed class Bildobjekt : Objekt
             b.Groesse = a.Punkt;
             return s;
         });
-        k.Gib("size", (s, a) => Laufzeit.Von<Bildobjekt>(s).Groesse);
     }
 }

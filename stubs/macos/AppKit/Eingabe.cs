@@ -115,9 +115,7 @@ public static class Eingabe
         var z = Von(ereignis);
         if (z.Typ is 1 or 3 or 25) _knoepfe |= (nint)1 << (int)z.Knopf;
         if (z.Typ is 2 or 4 or 26) _knoepfe &= ~((nint)1 << (int)z.Knopf);
-        if (z.Typ == 10 && (z.Flags & 1 << 20) != 0 && Laufzeit.Versteht(Anwendung.Geteilt, "mainMenu")
-            && Laufzeit.Sende(Anwendung.Geteilt, "mainMenu") is var menue and not 0
-            && Laufzeit.SendeJa(menue, "performKeyEquivalent:", ereignis)) return;
+        if (z.Typ == 10 && (z.Flags & Menue.Befehl) != 0 && Menue.Kuerzel(z)) return;
         if (Fenster.Alle.FirstOrDefault(f => f.Nummer == z.Fensternummer) is { } fenster)
             Laufzeit.Sende(fenster.Adresse, "sendEvent:", ereignis);
     }

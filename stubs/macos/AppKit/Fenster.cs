@@ -63,13 +63,10 @@ public static class Fenster
             Ansicht.Von(a.A).Fenster = s;
             PasseInhaltAn(f);
         });
-        k.Gib("contentView", (s, a) => Von(s).Inhalt);
         k.Tu("setDelegate:", (s, a) => Von(s).Delegat = a.A);
-        k.Gib("delegate", (s, a) => Von(s).Delegat);
         k.Tu("setCollectionBehavior:", (s, a) => Von(s).Sammlung = (nuint)a.A);
         k.Tu("setAcceptsMouseMovedEvents:", (s, a) => Von(s).MausBewegung = (byte)a.A != 0);
         k.Tu("setTitle:", (s, a) => SetzeTitel(Von(s), Laufzeit.LiesText(a.A) ?? ""));
-        k.Gib("title", (s, a) => Laufzeit.Text(Von(s).Titel));
         k.Gib("backingScaleFactor", (s, a) => Schirm.Skalierung);
         k.Gib("frame", (s, a) => Von(s).Rahmen);
         k.Gib("contentRectForFrameRect:", (s, a) =>
@@ -206,15 +203,10 @@ public static class Fenster
         if (neu == _vorne) return;
         var alt = _vorne;
         _vorne = neu;
-        if (alt is { Geschlossen: false })
-        {
-            Melde(alt, "windowDidResignKey:");
-            Melde(alt, "windowDidResignMain:");
-        }
+        if (alt is { Geschlossen: false }) Melde(alt, "windowDidResignKey:");
         if (neu is null) return;
         Zeile(neu, "vorne");
         Melde(neu, "windowDidBecomeKey:");
-        Melde(neu, "windowDidBecomeMain:");
     }
 
     public static void Minimiere(FensterZustand f, bool ja)

@@ -65,7 +65,6 @@ public static class Menue
             M(s).Eintraege.Clear();
             foreach (var e in alte) Laufzeit.Lass(e);
         });
-        m.Gib("performKeyEquivalent:", (s, a) => Kuerzel(s, a.A));
 
         var e = Laufzeit.Klasse<EintragZustand>("NSMenuItem", "NSObject");
         e.Meta.Gib("separatorItem", (s, a) =>
@@ -100,14 +99,9 @@ public static class Menue
             _haupt = a.A;
             Laufzeit.Zeige("Menueleiste: " + string.Join(" | ", M(a.A).Eintraege.Select(x => E(x).Titel)));
         });
-        app.Gib("mainMenu", (s, a) => _haupt);
         app.Tu("hide:", (s, a) => Laufzeit.Zeige("Anwendung ausgeblendet"));
         app.Tu("hideOtherApplications:", (s, a) => Laufzeit.Zeige("andere Anwendungen ausgeblendet"));
         app.Tu("unhideAllApplications:", (s, a) => Laufzeit.Zeige("alle Anwendungen eingeblendet"));
-
-        // Die Umschalter jetzt; der Eingabeteil gibt sie, sonst ist keiner gedrückt.
-        var ereignis = Laufzeit.Finde("NSEvent")!;
-        if (!Laufzeit.Versteht(ereignis.Adresse, "modifierFlags")) ereignis.Meta.Gib("modifierFlags", (s, a) => (nint)0);
 
         var leiste = Laufzeit.Klasse("NSStatusBar", "NSObject");
         leiste.Meta.Gib("systemStatusBar", (s, a) => _leiste != 0 ? _leiste : _leiste = Laufzeit.Neu("NSStatusBar"));
@@ -216,14 +210,16 @@ public static class Menue
         else Laufzeit.Zeige($"niemand versteht {Laufzeit.Name(t.Aktion)}");
     }
 
+    /// <summary>Ein Tastendruck geht erst ans Hauptmenü: führt er dort einen Eintrag aus?</summary>
+    internal static bool Kuerzel(Ereignis ereignis) => _haupt != 0 && Kuerzel(_haupt, ereignis);
+
     /// <summary>
-    /// performKeyEquivalent:: der erste freie Eintrag mit dieser Taste und diesen Umschaltern, auch in
-    /// Untermenüs (die sich vorher auffrischen wie beim Öffnen), führt seine Aktion aus.
+    /// Der erste freie Eintrag mit dieser Taste und diesen Umschaltern, auch in Untermenüs (die sich
+    /// vorher auffrischen wie beim Öffnen), führt seine Aktion aus.
     /// </summary>
-    private static bool Kuerzel(nint menue, nint ereignis)
+    private static bool Kuerzel(nint menue, Ereignis ereignis)
     {
-        var zeichen = Laufzeit.LiesText(Laufzeit.Sende(ereignis, "charactersIgnoringModifiers"));
-        var maske = Laufzeit.Sende(ereignis, "modifierFlags") & 0x1E0000;  // Umschalt, Ctrl, Wahl, Befehl
+        var maske = ereignis.Flags & 0x1E0000;  // Umschalt, Ctrl, Wahl, Befehl
         foreach (var x in M(menue).Eintraege)
         {
             var t = E(x);
@@ -232,7 +228,7 @@ public static class Menue
                 Auffrischen(t.Unter);
                 if (Kuerzel(t.Unter, ereignis)) return true;
             }
-            else if (t.An && t.Taste.Length > 0 && t.Taste == zeichen && t.Maske == maske)
+            else if (t.An && t.Taste.Length > 0 && t.Taste == ereignis.Ohne && t.Maske == maske)
             {
                 Fuehre(x);
                 return true;
