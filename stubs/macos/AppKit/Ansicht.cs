@@ -28,7 +28,6 @@ public class AnsichtZustand : Objekt
 public sealed class SchichtZustand : Objekt
 {
     public nint Inhalt;
-    public double Skalierung = 1;
     public bool Schneidet;
 
     protected internal override void Freigeben() => Laufzeit.Lass(Inhalt);
@@ -37,7 +36,6 @@ public sealed class SchichtZustand : Objekt
 /// <summary>Ein NSTrackingArea; der Besitzer wird nicht gehalten.</summary>
 public sealed class Verfolgungsbereich : Objekt
 {
-    public Rechteck Rahmen;
     public nint Optionen, Besitzer;
 }
 
@@ -89,14 +87,14 @@ public static class Ansicht
             Laufzeit.Lass(z.Inhalt);
             z.Inhalt = a.A;
         });
-        l.Tu("setContentsScale:", (s, a) => Laufzeit.Von<SchichtZustand>(s).Skalierung = a.F0);
+        l.Tu("setContentsScale:", (s, a) => { });
         l.Tu("setMasksToBounds:", (s, a) => Laufzeit.Von<SchichtZustand>(s).Schneidet = (byte)a.A != 0);
 
         var t = Laufzeit.Klasse<Verfolgungsbereich>("NSTrackingArea", "NSObject");
         t.Gib("initWithRect:options:owner:userInfo:", (s, a) =>
         {
             var v = Laufzeit.Von<Verfolgungsbereich>(s);
-            (v.Rahmen, v.Optionen, v.Besitzer) = (a.Rechteck, a.A, a.B);
+            (v.Optionen, v.Besitzer) = (a.A, a.B);
             return s;
         });
     }

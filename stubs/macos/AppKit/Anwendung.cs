@@ -6,7 +6,6 @@ public sealed class Ereignis : Objekt
 {
     public nint Typ, Flags, Fensternummer;
     public Punkt Lage;
-    public double Zeit;
     // Maus, Rad und Tasten (Eingabe.cs).
     public nint Knopf, Code;
     public double Dx, Dy;
@@ -53,7 +52,7 @@ public static class Anwendung
         e.Meta.Gib("otherEventWithType:location:modifierFlags:timestamp:windowNumber:context:subtype:data1:data2:", (s, a) =>
         {
             var z = Laufzeit.Neu<Ereignis>("NSEvent");
-            (z.Typ, z.Lage, z.Flags, z.Zeit, z.Fensternummer) = (a.A, a.Punkt, a.B, a.F2, a.C);
+            (z.Typ, z.Lage, z.Flags, z.Fensternummer) = (a.A, a.Punkt, a.B, a.C);
             return Laufzeit.Spaeter(z.Adresse);
         });
         e.Gib("type", (s, a) => Laufzeit.Von<Ereignis>(s).Typ);

@@ -9,9 +9,8 @@ public sealed class FensterZustand : Objekt
     public int Nummer;
     public string Titel = "";
     public Rechteck Rahmen, VorZoom, VorVollbild;
-    public nuint Stil, Sammlung;
+    public nuint Stil;
     public nint Inhalt, Delegat, Eltern;
-    public readonly List<nint> Kinder = [];
     public bool Sichtbar, Geschlossen, Minimiert, Gezoomt, MausBewegung;
 
     public bool Vollbild => (Stil & VollbildBit) != 0;
@@ -64,7 +63,7 @@ public static class Fenster
             PasseInhaltAn(f);
         });
         k.Tu("setDelegate:", (s, a) => Von(s).Delegat = a.A);
-        k.Tu("setCollectionBehavior:", (s, a) => Von(s).Sammlung = (nuint)a.A);
+        k.Tu("setCollectionBehavior:", (s, a) => { });
         k.Tu("setAcceptsMouseMovedEvents:", (s, a) => Von(s).MausBewegung = (byte)a.A != 0);
         k.Tu("setTitle:", (s, a) => SetzeTitel(Von(s), Laufzeit.LiesText(a.A) ?? ""));
         k.Gib("backingScaleFactor", (s, a) => Schirm.Skalierung);
@@ -96,8 +95,8 @@ public static class Fenster
         k.Tu("zoom:", (s, a) => Zoome(Von(s)));
         k.Tu("toggleFullScreen:", (s, a) => Vollbild(Von(s)));
         k.Gib("parentWindow", (s, a) => Von(s).Eltern);
-        k.Tu("addChildWindow:ordered:", (s, a) => { Von(s).Kinder.Add(a.A); Von(a.A).Eltern = s; });
-        k.Tu("removeChildWindow:", (s, a) => { Von(s).Kinder.Remove(a.A); Von(a.A).Eltern = 0; });
+        k.Tu("addChildWindow:ordered:", (s, a) => Von(a.A).Eltern = s);
+        k.Tu("removeChildWindow:", (s, a) => Von(a.A).Eltern = 0);
     }
 
     // ---- Zeilen und Mitteilungen ----------------------------------------------
@@ -238,7 +237,6 @@ public static class Fenster
         f.Geschlossen = true;
         Alle.Remove(f);
         Ordnung.Remove(f);
-        if (f.Eltern != 0) Von(f.Eltern).Kinder.Remove(f.Adresse);
         if (f.Sichtbar) Zeile(f, "geschlossen");
         Melde(f, "windowWillClose:");
         PruefeVorne();

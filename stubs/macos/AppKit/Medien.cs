@@ -20,8 +20,7 @@ public class Systemansicht : AnsichtZustand
 /// <summary>AVPlayerView; hält seinen Spieler.</summary>
 public sealed class Spielansicht : Systemansicht
 {
-    public nint Spieler, Stil;
-    public string Fuellung = "AVLayerVideoGravityResizeAspect";
+    public nint Spieler;
 
     protected internal override void Freigeben()
     {
@@ -88,8 +87,8 @@ public static class Medien
             Laufzeit.Lass(z.Spieler);
             z.Spieler = a.A;
         });
-        v.Tu("setControlsStyle:", (s, a) => Laufzeit.Von<Spielansicht>(s).Stil = a.A);
-        v.Tu("setVideoGravity:", (s, a) => Laufzeit.Von<Spielansicht>(s).Fuellung = Laufzeit.LiesText(a.A)!);
+        v.Tu("setControlsStyle:", (s, a) => { });
+        v.Tu("setVideoGravity:", (s, a) => { });
 
         var p = Laufzeit.Klasse<Spieler>("AVPlayer", "NSObject");
         p.Gib("currentItem", (s, a) => S(s).Posten);

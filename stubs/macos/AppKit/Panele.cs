@@ -5,7 +5,7 @@ namespace MacErsatz;
 /// <summary>Ein NSSavePanel oder NSOpenPanel: was der Host eingestellt und was der Benutzer gewählt hat.</summary>
 public sealed class Panelzustand : Objekt
 {
-    public bool Dateien = true, Ordnerwahl, Mehrfach, NeueOrdner;
+    public bool Dateien = true, Ordnerwahl, Mehrfach;
     public string Titel = "", Nachricht = "", Name = "";
     public string? Ordner;
     public List<string> Typen = [], Pfade = [];
@@ -66,7 +66,7 @@ public static class Panele
         p.Tu("setNameFieldStringValue:", (s, a) => P(s).Name = Laufzeit.LiesText(a.A) ?? "");
         p.Tu("setDirectoryURL:", (s, a) => P(s).Ordner = Laufzeit.Von<Url>(a.A).Pfad);
         p.Tu("setAllowedContentTypes:", (s, a) => P(s).Typen = [.. Laufzeit.Eintraege(a.A).Select(t => Laufzeit.Von<Typwert>(t).Kennung)]);
-        p.Tu("setCanCreateDirectories:", (s, a) => P(s).NeueOrdner = (byte)a.A != 0);
+        p.Tu("setCanCreateDirectories:", (s, a) => { });
         p.Gib("URL", (s, a) => P(s).Pfade.Count > 0 ? Datei(P(s).Pfade[0]) : 0);
         p.Tu("beginSheetModalForWindow:completionHandler:", (s, a) =>
         {
