@@ -142,7 +142,7 @@ public static class Ablage
         }
         var info = Laufzeit.Neu<Ziehobjekt>("NSDraggingInfo");
         Laufzeit.Spaeter(info.Adresse);
-        info.Lage = new Punkt(AppKit.Zahl(w[0]), f.InhaltHoehe - AppKit.Zahl(w[1]));
+        info.Lage = Fenster.Stelle(f, w);
         if (w.Length == 2)
         {
             var z = Von(_sitzung);

@@ -30,6 +30,9 @@ namespace MacErsatz
         /// <summary>Eine Zahl für die Zeilen des Bildschirms: ohne unnötige Nachkommastellen.</summary>
         public static string Z(double wert) => wert.ToString("0.##", CultureInfo.InvariantCulture);
 
+        /// <summary>Zwei Zahlen: eine Lage „X,Y“, mit <c>'x'</c> eine Größe „BxH“.</summary>
+        public static string Z(double a, double b, char zwischen = ',') => Z(a) + zwischen + Z(b);
+
         /// <summary>Eine Zahl aus der Bedienung.</summary>
         public static double Zahl(string text) => double.Parse(text, CultureInfo.InvariantCulture);
     }

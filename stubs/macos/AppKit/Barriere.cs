@@ -99,9 +99,7 @@ public static unsafe class Barriere
         {
             var s = Laufzeit.Sel("accessibilityFrame");
             var r = ((delegate* unmanaged<nint, nint, Rechteck>)Laufzeit.Imp(e, s))(e, s);
-            // Im Inhalt des Fensters, oben links = 0,0, wie die Bedienung zählt.
-            var y = f.Rahmen.Y + f.InhaltHoehe - r.Y - r.Hoehe;
-            z.Append($" bei {AppKit.Z(r.X - f.Rahmen.X)},{AppKit.Z(y)} {AppKit.Z(r.Breite)}x{AppKit.Z(r.Hoehe)}");
+            z.Append(" bei " + Fenster.Text(f, r with { X = r.X - f.Rahmen.X, Y = r.Y - f.Rahmen.Y }));
         }
         if (Frage(e, "accessibilityRowCount") is > 0 and var zeilen)
             z.Append($" Zeilen({zeilen}) {Namen(Liste(e, "accessibilityRows"))}");

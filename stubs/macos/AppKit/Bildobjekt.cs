@@ -7,6 +7,10 @@ public sealed class Bildobjekt : Objekt
     public nint Cg;
     public Punkt Groesse;
 
+    /// <summary>Die Größe für den Bildschirm, „BxH“.</summary>
+    public string Mass => AppKit.Z(Groesse.X, Groesse.Y, 'x');
+    public uint[] Pixel => Laufzeit.Von<Bild>(Cg).Pixel;
+
     protected internal override void Freigeben() => Laufzeit.Lass(Cg);
 
     internal static void Baue()

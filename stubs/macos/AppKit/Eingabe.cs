@@ -92,8 +92,8 @@ public static class Eingabe
         c.Gib("initWithImage:hotSpot:", (s, a) =>
         {
             var b = Laufzeit.Von<Bildobjekt>(a.A);
-            Laufzeit.Von<Zeigerobjekt>(s).Name = Laufzeit.Von<Bild>(b.Cg).Pixel.All(p => p >> 24 == 0) ? "verborgen"
-                : $"Bild {AppKit.Z(b.Groesse.X)}x{AppKit.Z(b.Groesse.Y)} Hotspot {AppKit.Z(a.F0)},{AppKit.Z(a.F1)}";
+            Laufzeit.Von<Zeigerobjekt>(s).Name = b.Pixel.All(p => p >> 24 == 0) ? "verborgen"
+                : $"Bild {b.Mass} Hotspot {AppKit.Z(a.F0, a.F1)}";
             return s;
         });
         c.Tu("set", (s, a) => SetzeZeiger(s));
@@ -183,7 +183,7 @@ public static class Eingabe
         var k = Laufzeit.Sel("firstRectForCharacterRange:actualRange:");
         var r = ((delegate* unmanaged<nint, nint, Bereich, Bereich*, Rechteck>)Laufzeit.Imp(ansicht, k))(
             ansicht, k, new Bereich(0, text.Length), null);
-        Laufzeit.Zeige($"Eingabemethode \"{text}\" Kandidaten bei {AppKit.Z(r.X)},{AppKit.Z(Schirm.Hoehe - r.Y)}");
+        Laufzeit.Zeige($"Eingabemethode \"{text}\" Kandidaten bei {AppKit.Z(r.X, Schirm.Hoehe - r.Y)}");
     }
 
     private static unsafe void Fuege(nint ansicht, string text)
@@ -224,7 +224,7 @@ public static class Eingabe
     /// <summary>Der Zeiger geht nach X,Y im Inhalt; kommt er über ein Fenster, betritt er es.</summary>
     private static void Hin(FensterZustand f, string[] w)
     {
-        _lage = new Punkt(AppKit.Zahl(w[0]), f.InhaltHoehe - AppKit.Zahl(w[1]));
+        _lage = Fenster.Stelle(f, w);
         if (_ueber == f) return;
         if (_ueber != null) Poste(_ueber, 9);
         _ueber = f;

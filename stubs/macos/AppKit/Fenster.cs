@@ -103,11 +103,17 @@ public static class Fenster
 
     public static void Zeile(FensterZustand f, string text) => Laufzeit.Zeige($"Fenster {f.Nummer} {text}");
 
-    public static string Groesse(FensterZustand f) => $"{AppKit.Z(f.Rahmen.Breite)}x{AppKit.Z(f.InhaltHoehe)}";
+    public static string Groesse(FensterZustand f) => AppKit.Z(f.Rahmen.Breite, f.InhaltHoehe, 'x');
 
     /// <summary>Die obere linke Ecke des Inhalts, vom oberen linken Rand des Bildschirms gemessen.</summary>
-    public static string Lage(FensterZustand f)
-        => $"{AppKit.Z(f.Rahmen.X)},{AppKit.Z(Schirm.Hoehe - f.Rahmen.Y - f.InhaltHoehe)}";
+    public static string Lage(FensterZustand f) => AppKit.Z(f.Rahmen.X, Schirm.Hoehe - f.Rahmen.Y - f.InhaltHoehe);
+
+    /// <summary>Ein Rechteck in Fensterkoordinaten als „X,Y BxH“, gezählt wie die Bedienung (Inhalt oben links 0,0).</summary>
+    public static string Text(FensterZustand f, Rechteck r)
+        => $"{AppKit.Z(r.X, f.InhaltHoehe - r.Y - r.Hoehe)} {AppKit.Z(r.Breite, r.Hoehe, 'x')}";
+
+    /// <summary>Die Stelle X Y der Bedienung (Inhalt oben links 0,0) in Fensterkoordinaten.</summary>
+    public static Punkt Stelle(FensterZustand f, string[] w) => new(AppKit.Zahl(w[0]), f.InhaltHoehe - AppKit.Zahl(w[1]));
 
     /// <summary>
     /// Schickt dem Delegaten eine Fenstermitteilung, wenn er sie versteht, etwa windowDidResize:

@@ -256,16 +256,14 @@ public static class Medien
         if (fenster == 0) return;
         z.Ort = Fenster.Von(fenster);
         var ganz = Ansicht.ImFenster(ansicht);
-        var sichtbar = ganz;
-        var (verborgen, hoehe) = (false, 0.0);
+        var (sichtbar, verborgen) = (ganz, false);
         for (var o = ansicht; o != 0; o = Ansicht.Von(o).Ober)
         {
             var v = Ansicht.Von(o);
             verborgen |= v.Versteckt;
             if (v.Schicht != 0 && Laufzeit.Von<SchichtZustand>(v.Schicht).Schneidet) sichtbar = Schnitt(sichtbar, Ansicht.ImFenster(o));
-            hoehe = v.Rahmen.Hoehe;
         }
-        var text = verborgen ? "verborgen" : $"bei {Text(ganz, hoehe)}, sichtbar {Text(sichtbar, hoehe)}";
+        var text = verborgen ? "verborgen" : $"bei {Fenster.Text(z.Ort, ganz)}, sichtbar {Fenster.Text(z.Ort, sichtbar)}";
         if (text == z.Gezeigt) return;
         z.Gezeigt = text;
         Fenster.Zeile(z.Ort, $"{z.Klasse.Name} {text}");
@@ -276,8 +274,4 @@ public static class Medien
         double x = Math.Max(a.X, b.X), y = Math.Max(a.Y, b.Y);
         return new(x, y, Math.Max(0, Math.Min(a.X + a.Breite, b.X + b.Breite) - x), Math.Max(0, Math.Min(a.Y + a.Hoehe, b.Y + b.Hoehe) - y));
     }
-
-    /// <summary>Ein Rechteck in Fensterkoordinaten als Lage oben links im Inhalt der Höhe h.</summary>
-    private static string Text(Rechteck r, double h)
-        => $"{AppKit.Z(r.X)},{AppKit.Z(h - r.Y - r.Hoehe)} {AppKit.Z(r.Breite)}x{AppKit.Z(r.Hoehe)}";
 }

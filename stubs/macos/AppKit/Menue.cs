@@ -145,7 +145,7 @@ public static class Menue
         k.Tu("setImage:", (s, a) =>
         {
             var alt = K(s).Bild;
-            var gleich = Bildmass(alt) == Bildmass(a.A) && (alt == 0 || Pixel(alt).SequenceEqual(Pixel(a.A)));
+            var gleich = Bildmass(alt) == Bildmass(a.A) && (alt == 0 || Laufzeit.Von<Bildobjekt>(alt).Pixel.SequenceEqual(Laufzeit.Von<Bildobjekt>(a.A).Pixel));
             Laufzeit.Behalte(a.A);
             Laufzeit.Lass(alt);
             K(s).Bild = a.A;
@@ -162,10 +162,7 @@ public static class Menue
         k.Tu("setAction:", (s, a) => K(s).Aktion = a.A);
     }
 
-    private static string Bildmass(nint bild)
-        => bild == 0 ? "keines" : $"{AppKit.Z(Laufzeit.Von<Bildobjekt>(bild).Groesse.X)}x{AppKit.Z(Laufzeit.Von<Bildobjekt>(bild).Groesse.Y)}";
-
-    private static uint[] Pixel(nint bild) => Laufzeit.Von<Bild>(Laufzeit.Von<Bildobjekt>(bild).Cg).Pixel;
+    private static string Bildmass(nint bild) => bild == 0 ? "keines" : Laufzeit.Von<Bildobjekt>(bild).Mass;
 
     // ---- Öffnen, Wählen, Tastenkürzel ----------------------------------------------
 

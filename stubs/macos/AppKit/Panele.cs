@@ -143,7 +143,7 @@ public static class Panele
         op.Gib("runOperation", (s, a) =>
         {
             var (druck, e) = (Laufzeit.Von<Druckvorgang>(s), E(Laufzeit.Von<Druckvorgang>(s).Info));
-            Laufzeit.Zeige($"Druckdialog \"{druck.Titel}\" Papier {AppKit.Z(e.Papier.X)}x{AppKit.Z(e.Papier.Y)} "
+            Laufzeit.Zeige($"Druckdialog \"{druck.Titel}\" Papier {AppKit.Z(e.Papier.X, e.Papier.Y, 'x')} "
                 + $"{(e.Ausrichtung == 1 ? "quer" : "hoch")} Raender {string.Join(' ', e.Raender.Select(AppKit.Z))}");
             (_druck, _ziel, _beantwortet) = (druck, null, false);
             Bedienung.Modal(() => _beantwortet);
