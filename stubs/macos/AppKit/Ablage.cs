@@ -133,11 +133,11 @@ public static class Ablage
     /// Ohne Typen wird das laufende Ziehen aus dem Programm dort abgelegt und endet damit.
     /// </summary>
     [Befehl("ablegen")]
-    private static void Ablegen(string[] w)
+    private static void Ablegen(string[] w) => Fenster.MitVorderstem(f =>
     {
-        if (Fenster.Vorderstes is not { } f || (w.Length == 2 && _sitzung == 0))
+        if (w.Length == 2 && _sitzung == 0)
         {
-            Laufzeit.Zeige(Fenster.Vorderstes is null ? "kein Fenster" : "kein Ziehen");
+            Laufzeit.Zeige("kein Ziehen");
             return;
         }
         var info = Laufzeit.Neu<Ziehobjekt>("NSDraggingInfo");
@@ -175,7 +175,7 @@ public static class Ablage
             Fenster.Zeile(f, $"Ablegen bei {w[0]},{w[1]}: {Name(op)}");
         }
         if (w.Length == 2) Beende(op, new Punkt(f.Rahmen.X + info.Lage.X, f.Rahmen.Y + info.Lage.Y));
-    }
+    });
 
     /// <summary>
     /// <c>hinaus kopieren|bewegen|verweisen|keine</c>: das Ziehen endet außerhalb des Programms mit der

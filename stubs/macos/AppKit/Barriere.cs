@@ -125,28 +125,26 @@ public static unsafe class Barriere
         return 0;
     }
 
-    /// <summary>Die Inhaltsansicht des vordersten Fensters, oder eine Zeile, dass es keine gibt.</summary>
-    private static nint Inhalt()
+    /// <summary>Das vorderste Fenster mit Inhaltsansicht, oder eine Zeile, dass es keines gibt.</summary>
+    private static FensterZustand? Vorne()
     {
-        var v = Fenster.Vorderstes?.Inhalt ?? 0;
-        if (v == 0) Laufzeit.Zeige("Vorlesen: kein Fenster");
-        return v;
+        if (Fenster.Vorderstes is { Inhalt: not 0 } f) return f;
+        Laufzeit.Zeige("Vorlesen: kein Fenster");
+        return null;
     }
 
     private static void MitElement(string name, Action<nint> tu)
     {
-        if (Inhalt() is var v and not 0)
-        {
-            if (Finde(v, name) is var e and not 0) tu(e);
-            else Laufzeit.Zeige($"Vorlesen: kein Element \"{name}\"");
-        }
+        if (Vorne() is not { } f) return;
+        if (Finde(f.Inhalt, name) is var e and not 0) tu(e);
+        else Laufzeit.Zeige($"Vorlesen: kein Element \"{name}\"");
     }
 
     [Befehl("vorlesen")]
     private static void Vorlesen(string[] w)
     {
-        if (Inhalt() is not (var v and not 0)) return;
-        var f = Fenster.Von(Ansicht.Fenster(v));
+        if (Vorne() is not { } f) return;
+        var v = f.Inhalt;
         if (!Ist(v, "isAccessibilityElement"))
         {
             Laufzeit.Zeige($"Vorlesen: Fenster {f.Nummer} hat kein Element");

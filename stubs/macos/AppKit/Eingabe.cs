@@ -205,12 +205,6 @@ public static class Eingabe
 
     // ---- Bedienung ----------------------------------------------------------------
 
-    private static void Mit(Action<FensterZustand> tu)
-    {
-        if (Fenster.Vorderstes is { } f) tu(f);
-        else Laufzeit.Zeige("kein Fenster");
-    }
-
     /// <summary>Reiht ein Ereignis für das Fenster ein, an der Lage des Zeigers, mit den gehaltenen Umschaltern.</summary>
     private static void Poste(FensterZustand f, nint art, Action<Ereignis>? fuelle = null)
     {
@@ -245,7 +239,7 @@ public static class Eingabe
     [Befehl("lasse")]
     private static void Lasse(string[] w) => Knopf(w, [2, 4, 26]);
 
-    private static void Knopf(string[] w, nint[] arten) => Mit(f =>
+    private static void Knopf(string[] w, nint[] arten) => Fenster.MitVorderstem(f =>
     {
         var k = w.Length < 3 ? 0 : w[2] == "rechts" ? 1 : w[2] == "mitte" ? 2 : throw new FormatException();
         Hin(f, w);
@@ -254,7 +248,7 @@ public static class Eingabe
 
     /// <summary><c>bewege X Y</c>: mit gedrücktem Knopf ein Ziehen.</summary>
     [Befehl("bewege")]
-    private static void Bewege(string[] w) => Mit(f =>
+    private static void Bewege(string[] w) => Fenster.MitVorderstem(f =>
     {
         Hin(f, w);
         Poste(f, (_knoepfe & 1) != 0 ? 6 : (_knoepfe & 2) != 0 ? 7 : _knoepfe != 0 ? 27 : 5);
@@ -269,7 +263,7 @@ public static class Eingabe
 
     /// <summary><c>rad DX DY [fein]</c>: an der Lage des Zeigers.</summary>
     [Befehl("rad")]
-    private static void Rad(string[] w) => Mit(f =>
+    private static void Rad(string[] w) => Fenster.MitVorderstem(f =>
     {
         var (dx, dy) = (AppKit.Zahl(w[0]), AppKit.Zahl(w[1]));
         Poste(f, 22, e => (e.Dx, e.Dy, e.Fein) = (dx, dy, w.Length > 2 && w[2] == "fein"));
@@ -290,7 +284,7 @@ public static class Eingabe
         var (code, zeichen) = Name(w[0]) ?? throw new FormatException();
         var flags = _umschalter | Maske(w[1..]);
         if ((flags & 1 << 17) != 0 && code < Gross.Length) zeichen = Gross[code];
-        Mit(f => Taste(f, code, zeichen, flags, w.Contains("wiederholt")));
+        Fenster.MitVorderstem(f => Taste(f, code, zeichen, flags, w.Contains("wiederholt")));
     }
 
     private static (int, char)? Name(string n) => n switch
@@ -312,7 +306,7 @@ public static class Eingabe
 
     /// <summary><c>tippe TEXT</c>: jedes Zeichen mit seiner Taste, Großbuchstaben und Zeichen oben mit Umschalt.</summary>
     [Befehl("tippe")]
-    private static void Tippe(string[] w) => Mit(f =>
+    private static void Tippe(string[] w) => Fenster.MitVorderstem(f =>
     {
         foreach (var c in Bedienung.Rest)
         {
@@ -324,7 +318,7 @@ public static class Eingabe
 
     /// <summary><c>umschalter [umschalt] [ctrl] [wahl] [befehl]</c>: genau diese sind jetzt gedrückt.</summary>
     [Befehl("umschalter")]
-    private static void Umschalter(string[] w) => Mit(f =>
+    private static void Umschalter(string[] w) => Fenster.MitVorderstem(f =>
     {
         var neu = Maske(w);
         foreach (var (bit, code) in new[] { (Umschalt, 56), (Ctrl, 59), (Wahl, 58), (Befehl, 55) })
@@ -337,7 +331,7 @@ public static class Eingabe
 
     /// <summary><c>ime TEXT</c>: das Eingabeverfahren setzt TEXT zusammen (markierter Text).</summary>
     [Befehl("ime")]
-    private static void Ime(string[] w) => Mit(f =>
+    private static void Ime(string[] w) => Fenster.MitVorderstem(f =>
     {
         var v = Erster(f);
         if (Laufzeit.Sende(v, "inputContext") != 0) Markiere(v, Bedienung.Rest);
@@ -345,7 +339,7 @@ public static class Eingabe
 
     /// <summary><c>ime-fertig</c>: das Eingabeverfahren übergibt den zusammengesetzten Text.</summary>
     [Befehl("ime-fertig")]
-    private static void ImeFertig(string[] w) => Mit(f =>
+    private static void ImeFertig(string[] w) => Fenster.MitVorderstem(f =>
     {
         var text = _markiert;
         _markiert = "";

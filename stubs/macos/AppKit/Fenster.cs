@@ -261,7 +261,7 @@ public static class Fenster
     // ---- Bedienung ----------------------------------------------------------------
 
     /// <summary>Das vorderste Fenster für einen Befehl, oder eine Zeile, dass es keines gibt.</summary>
-    private static void MitVorderstem(Action<FensterZustand> tu)
+    internal static void MitVorderstem(Action<FensterZustand> tu)
     {
         if (Vorderstes is { } f) tu(f);
         else Laufzeit.Zeige("kein Fenster");
