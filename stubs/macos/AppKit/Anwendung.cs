@@ -32,12 +32,7 @@ public static class Anwendung
         k.Meta.Gib("sharedApplication", (s, a) => Geteilt != 0 ? Geteilt : Geteilt = Laufzeit.Neu("NSApplication"));
         k.Gib("setActivationPolicy:", (s, a) => true);
         k.Tu("setDelegate:", (s, a) => Delegat = a.A);
-        k.Tu("finishLaunching", (s, a) =>
-        {
-            if (Delegat != 0 && Laufzeit.Versteht(Delegat, "applicationDidFinishLaunching:"))
-                Laufzeit.Sende(Delegat, "applicationDidFinishLaunching:",
-                    Laufzeit.Mitteilung("NSApplicationDidFinishLaunchingNotification", s));
-        });
+        k.Tu("finishLaunching", (s, a) => AppKit.Melde(Delegat, "applicationDidFinishLaunching:", s));
         k.Tu("activateIgnoringOtherApps:", (s, a) => { });
         k.Gib("effectiveAppearance", (s, a) => _erscheinung != 0 ? _erscheinung : _erscheinung = Laufzeit.Neu("NSAppearance"));
         k.Gib("nextEventMatchingMask:untilDate:inMode:dequeue:", (s, a) => Bedienung.Naechstes());
@@ -86,7 +81,7 @@ public static class Anwendung
     private static void Adresse(string[] w)
     {
         var urls = w.Select(u => Laufzeit.Adresse(u.StartsWith('/') ? new Uri(u).AbsoluteUri : u)).ToArray();
-        if (Delegat != 0 && Laufzeit.Versteht(Delegat, "application:openURLs:"))
+        if (Laufzeit.Versteht(Delegat, "application:openURLs:"))
             Laufzeit.Sende(Delegat, "application:openURLs:", Geteilt, Laufzeit.Feld(urls));
     }
 }

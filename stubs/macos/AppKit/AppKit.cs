@@ -33,6 +33,16 @@ namespace MacErsatz
         /// <summary>Zwei Zahlen: eine Lage „X,Y“, mit <c>'x'</c> eine Größe „BxH“.</summary>
         public static string Z(double a, double b, char zwischen = ',') => Z(a) + zwischen + Z(b);
 
+        /// <summary>
+        /// Schickt dem Delegaten eine Mitteilung, wenn er sie versteht, etwa windowDidResize: mit einer
+        /// NSWindowDidResizeNotification.
+        /// </summary>
+        public static void Melde(nint delegat, string sel, nint absender)
+        {
+            if (Laufzeit.Versteht(delegat, sel))
+                Laufzeit.Sende(delegat, sel, Laufzeit.Mitteilung($"NS{char.ToUpperInvariant(sel[0])}{sel[1..^1]}Notification", absender));
+        }
+
         /// <summary>Eine Zahl aus der Bedienung.</summary>
         public static double Zahl(string text) => double.Parse(text, CultureInfo.InvariantCulture);
     }

@@ -115,16 +115,7 @@ public static class Fenster
     /// <summary>Die Stelle X Y der Bedienung (Inhalt oben links 0,0) in Fensterkoordinaten.</summary>
     public static Punkt Stelle(FensterZustand f, string[] w) => new(AppKit.Zahl(w[0]), f.InhaltHoehe - AppKit.Zahl(w[1]));
 
-    /// <summary>
-    /// Schickt dem Delegaten eine Fenstermitteilung, wenn er sie versteht, etwa windowDidResize:
-    /// mit einer NSWindowDidResizeNotification.
-    /// </summary>
-    public static void Melde(FensterZustand f, string sel)
-    {
-        if (f.Delegat == 0 || !Laufzeit.Versteht(f.Delegat, sel)) return;
-        var name = "NS" + char.ToUpperInvariant(sel[0]) + sel[1..^1] + "Notification";
-        Laufzeit.Sende(f.Delegat, sel, Laufzeit.Mitteilung(name, f.Adresse));
-    }
+    public static void Melde(FensterZustand f, string sel) => AppKit.Melde(f.Delegat, sel, f.Adresse);
 
     // ---- Geometrie -------------------------------------------------------------
 
@@ -228,7 +219,7 @@ public static class Fenster
     public static void FrageSchliessen(FensterZustand f)
     {
         if (f.Geschlossen) return;
-        if (f.Delegat != 0 && Laufzeit.Versteht(f.Delegat, "windowShouldClose:")
+        if (Laufzeit.Versteht(f.Delegat, "windowShouldClose:")
             && !Laufzeit.SendeJa(f.Delegat, "windowShouldClose:", f.Adresse)) return;
         Schliesse(f);
     }

@@ -169,8 +169,7 @@ public static class Menue
     /// <summary>Vor dem Öffnen: menuNeedsUpdate: an den Delegaten, wenn er es versteht.</summary>
     private static void Auffrischen(nint menue)
     {
-        var d = M(menue).Delegat;
-        if (d != 0 && Laufzeit.Versteht(d, "menuNeedsUpdate:")) Laufzeit.Sende(d, "menuNeedsUpdate:", menue);
+        if (Laufzeit.Versteht(M(menue).Delegat, "menuNeedsUpdate:")) Laufzeit.Sende(M(menue).Delegat, "menuNeedsUpdate:", menue);
     }
 
     /// <summary>Öffnet ein Menü; ohne Pfad zeigt es seinen Inhalt, sonst wird darin gewählt.</summary>
