@@ -20,12 +20,6 @@ public static class Anwendung
     private static nint _erscheinung;
     private static readonly List<nint> Schlange = [];
 
-    /// <summary>
-    /// Was sendEvent: mit einem Ereignis einer Art tut. Arten ohne Eintrag verpuffen, so das
-    /// Anwendungsereignis (15), mit dem der Host seine Schleife anstößt.
-    /// </summary>
-    public static readonly Dictionary<nint, Action<nint>> Zustellung = [];
-
     internal static void Baue()
     {
         var k = Laufzeit.Klasse("NSApplication", "NSResponder");
@@ -36,10 +30,6 @@ public static class Anwendung
         k.Tu("activateIgnoringOtherApps:", (s, a) => { });
         k.Gib("effectiveAppearance", (s, a) => _erscheinung != 0 ? _erscheinung : _erscheinung = Laufzeit.Neu("NSAppearance"));
         k.Gib("nextEventMatchingMask:untilDate:inMode:dequeue:", (s, a) => Bedienung.Naechstes());
-        k.Tu("sendEvent:", (s, a) =>
-        {
-            if (Zustellung.TryGetValue(Laufzeit.Von<Ereignis>(a.A).Typ, out var stelle)) stelle(a.A);
-        });
         k.Tu("updateWindows", (s, a) => { });
         k.Tu("postEvent:atStart:", (s, a) => Stelle(a.A, (byte)a.B != 0));
 

@@ -45,8 +45,9 @@ public static class Eingabe
 
     internal static void Baue()
     {
-        foreach (var art in Nachrichten.Keys) Anwendung.Zustellung[art] = Stelle;
-        Laufzeit.Finde("NSApplication")!.Gib("currentEvent", (s, a) => _aktuell);
+        var app = Laufzeit.Finde("NSApplication")!;
+        app.Tu("sendEvent:", (s, a) => Stelle(a.A));
+        app.Gib("currentEvent", (s, a) => _aktuell);
 
         var e = Laufzeit.Finde("NSEvent")!;
         e.Meta.Gib("pressedMouseButtons", (s, a) => _knoepfe);
@@ -105,10 +106,12 @@ public static class Eingabe
 
     /// <summary>
     /// sendEvent: von NSApp: merkt das Ereignis als das laufende und die gedrückten Knöpfe; ein
-    /// Tastendruck mit Befehl geht erst ans Hauptmenü, sonst geht alles an sein Fenster.
+    /// Tastendruck mit Befehl geht erst ans Hauptmenü, sonst geht alles an sein Fenster. Andere Arten
+    /// verpuffen, so das Anwendungsereignis (15), mit dem der Host seine Schleife anstößt.
     /// </summary>
     private static void Stelle(nint ereignis)
     {
+        if (!Nachrichten.ContainsKey(Von(ereignis).Typ)) return;
         Laufzeit.Behalte(ereignis);
         Laufzeit.Lass(_aktuell);
         _aktuell = ereignis;
