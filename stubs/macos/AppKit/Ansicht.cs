@@ -55,7 +55,12 @@ public static class Ansicht
             if ((byte)a.A != 0 && Von(s).Schicht == 0) Von(s).Schicht = Laufzeit.Neu("CALayer");
         });
         k.Gib("layer", (s, a) => Von(s).Schicht);
-        k.Tu("setHidden:", (s, a) => Von(s).Versteckt = (byte)a.A != 0);
+        // Der Behälter verbirgt eine fremde Ansicht, ohne dass sie selbst eine Nachricht bekommt.
+        k.Tu("setHidden:", (s, a) =>
+        {
+            Von(s).Versteckt = (byte)a.A != 0;
+            if (Von(s).Versteckt) Von(s).Unter.ForEach(Medien.ZeigeLage);
+        });
         k.Tu("addSubview:", (s, a) =>
         {
             Laufzeit.Behalte(a.A);

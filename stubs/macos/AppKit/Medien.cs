@@ -138,15 +138,6 @@ public static class Medien
             W(s).Zeitgeber = 0;
         });
         w.Tu("ersatzNavigationFertig:", (s, a) => Navigiert(s));
-
-        // Der Behälter verbirgt eine fremde Ansicht, ohne dass sie selbst eine Nachricht bekommt.
-        Laufzeit.Finde("NSView")!.Tu("setHidden:", (s, a) =>
-        {
-            Ansicht.Von(s).Versteckt = (byte)a.A != 0;
-            if ((byte)a.A == 0) return;
-            foreach (var u in Ansicht.Von(s).Unter)
-                if (Laufzeit.Von(u) is Systemansicht) ZeigeLage(u);
-        });
     }
 
     // ---- Medien -----------------------------------------------------------------
@@ -248,12 +239,12 @@ public static class Medien
     /// <summary>
     /// Zeigt, wo die Ansicht im Inhalt ihres Fensters liegt (oben links 0,0) und welcher Teil davon
     /// sichtbar ist (geschnitten mit jeder Oberansicht, deren Schicht zuschneidet), oder dass sie verborgen ist.
+    /// Andere Ansichten übergeht es.
     /// </summary>
-    private static void ZeigeLage(nint ansicht)
+    internal static void ZeigeLage(nint ansicht)
     {
-        var z = Laufzeit.Von<Systemansicht>(ansicht);
         var fenster = Ansicht.Fenster(ansicht);
-        if (fenster == 0) return;
+        if (Laufzeit.Von(ansicht) is not Systemansicht z || fenster == 0) return;
         z.Ort = Fenster.Von(fenster);
         var ganz = Ansicht.ImFenster(ansicht);
         var (sichtbar, verborgen) = (ganz, false);
