@@ -97,7 +97,7 @@ public static class Menue
             Laufzeit.Behalte(a.A);
             Laufzeit.Lass(_haupt);
             _haupt = a.A;
-            Laufzeit.Zeige("Menueleiste: " + string.Join(" | ", M(a.A).Eintraege.Select(x => E(x).Titel)));
+            ZeigeLeiste();
         });
         app.Tu("hide:", (s, a) => Laufzeit.Zeige("Anwendung ausgeblendet"));
         app.Tu("hideOtherApplications:", (s, a) => Laufzeit.Zeige("andere Anwendungen ausgeblendet"));
@@ -244,12 +244,17 @@ public static class Menue
         return teile.Count > 0 ? string.Join(" | ", teile) : "(leer)";
     }
 
-    /// <summary>Öffnet jedes Menü des Baums der Reihe nach und zeigt es.</summary>
-    private static void ZeigeBaum(nint menue, string name)
+    private static void ZeigeLeiste() => Laufzeit.Zeige("Menueleiste: " + string.Join(" | ", M(_haupt).Eintraege.Select(x => E(x).Titel)));
+
+    /// <summary>Öffnet jedes Untermenü des Baums der Reihe nach und zeigt es; <paramref name="name"/> ist der Pfad davor.</summary>
+    private static void ZeigeUnter(nint menue, string name)
     {
-        Oeffne(menue, name, []);
         foreach (var x in M(menue).Eintraege.ToArray())
-            if (E(x).Unter != 0) ZeigeBaum(E(x).Unter, name + "/" + E(x).Titel);
+            if (E(x).Unter != 0)
+            {
+                Oeffne(E(x).Unter, name + E(x).Titel, []);
+                ZeigeUnter(E(x).Unter, name + E(x).Titel + "/");
+            }
     }
 
     /// <summary><c>menue TITEL/TITEL/...</c>: wählt in der Menüleiste.</summary>
@@ -265,9 +270,8 @@ public static class Menue
     private static void ZeigeMenue(string[] w)
     {
         if (_haupt == 0) { Laufzeit.Zeige("keine Menueleiste"); return; }
-        Laufzeit.Zeige("Menueleiste: " + string.Join(" | ", M(_haupt).Eintraege.Select(x => E(x).Titel)));
-        foreach (var x in M(_haupt).Eintraege.ToArray())
-            if (E(x).Unter != 0) ZeigeBaum(E(x).Unter, E(x).Titel);
+        ZeigeLeiste();
+        ZeigeUnter(_haupt, "");
     }
 
     /// <summary>Klickt das zuletzt erschienene sichtbare Statussymbol: sein Knopf schickt seine Aktion.</summary>
