@@ -85,13 +85,7 @@ public static class Ansicht
         });
 
         var l = Laufzeit.Klasse<SchichtZustand>("CALayer", "NSObject");
-        l.Tu("setContents:", (s, a) =>
-        {
-            var z = Laufzeit.Von<SchichtZustand>(s);
-            Laufzeit.Behalte(a.A);
-            Laufzeit.Lass(z.Inhalt);
-            z.Inhalt = a.A;
-        });
+        l.Tu("setContents:", (s, a) => AppKit.Halte(ref Laufzeit.Von<SchichtZustand>(s).Inhalt, a.A));
         l.Tu("setContentsScale:", (s, a) => { });
         l.Tu("setMasksToBounds:", (s, a) => Laufzeit.Von<SchichtZustand>(s).Schneidet = (byte)a.A != 0);
 

@@ -43,6 +43,14 @@ namespace MacErsatz
                 Laufzeit.Sende(delegat, sel, Laufzeit.Mitteilung($"NS{char.ToUpperInvariant(sel[0])}{sel[1..^1]}Notification", absender));
         }
 
+        /// <summary>Das Feld hält fortan <paramref name="neu"/> (retain) statt des alten Objekts (release).</summary>
+        public static void Halte(ref nint feld, nint neu)
+        {
+            Laufzeit.Behalte(neu);
+            Laufzeit.Lass(feld);
+            feld = neu;
+        }
+
         /// <summary>Eine Zahl aus der Bedienung.</summary>
         public static double Zahl(string text) => double.Parse(text, CultureInfo.InvariantCulture);
     }

@@ -112,9 +112,7 @@ public static class Eingabe
     private static void Stelle(nint ereignis)
     {
         if (!Nachrichten.ContainsKey(Von(ereignis).Typ)) return;
-        Laufzeit.Behalte(ereignis);
-        Laufzeit.Lass(_aktuell);
-        _aktuell = ereignis;
+        AppKit.Halte(ref _aktuell, ereignis);
         var z = Von(ereignis);
         if (z.Typ is 1 or 3 or 25) _knoepfe |= (nint)1 << (int)z.Knopf;
         if (z.Typ is 2 or 4 or 26) _knoepfe &= ~((nint)1 << (int)z.Knopf);
@@ -200,9 +198,7 @@ public static class Eingabe
     private static void SetzeZeiger(nint zeiger)
     {
         if (zeiger == _zeiger) return;
-        Laufzeit.Behalte(zeiger);
-        Laufzeit.Lass(_zeiger);
-        _zeiger = zeiger;
+        AppKit.Halte(ref _zeiger, zeiger);
         Laufzeit.Zeige("Zeiger " + Laufzeit.Von<Zeigerobjekt>(zeiger).Name);
     }
 

@@ -56,9 +56,7 @@ public static class Fenster
         k.Tu("setContentView:", (s, a) =>
         {
             var f = Von(s);
-            Laufzeit.Behalte(a.A);
-            Laufzeit.Lass(f.Inhalt);
-            f.Inhalt = a.A;
+            AppKit.Halte(ref f.Inhalt, a.A);
             Ansicht.Von(a.A).Fenster = s;
             PasseInhaltAn(f);
         });

@@ -80,13 +80,7 @@ public static class Medien
     {
         var v = Laufzeit.Klasse<Spielansicht>("AVPlayerView", "NSView");
         v.Tu("setFrame:", SetzeRahmen);
-        v.Tu("setPlayer:", (s, a) =>
-        {
-            var z = Laufzeit.Von<Spielansicht>(s);
-            Laufzeit.Behalte(a.A);
-            Laufzeit.Lass(z.Spieler);
-            z.Spieler = a.A;
-        });
+        v.Tu("setPlayer:", (s, a) => AppKit.Halte(ref Laufzeit.Von<Spielansicht>(s).Spieler, a.A));
         v.Tu("setControlsStyle:", (s, a) => { });
         v.Tu("setVideoGravity:", (s, a) => { });
 
@@ -94,9 +88,8 @@ public static class Medien
         p.Gib("currentItem", (s, a) => S(s).Posten);
         p.Tu("replaceCurrentItemWithPlayerItem:", (s, a) =>
         {
-            Laufzeit.Behalte(a.A);
-            Laufzeit.Lass(S(s).Posten);
-            (S(s).Posten, S(s).Stand, S(s).Seit) = (a.A, 0, Laufzeit.Jetzt);
+            AppKit.Halte(ref S(s).Posten, a.A);
+            (S(s).Stand, S(s).Seit) = (0, Laufzeit.Jetzt);
         });
         p.Gib("rate", (s, a) => Schreibe(S(s)).Rate);
         p.Tu("setRate:", (s, a) => SetzeRate(S(s), Arg.AlsFloat(a.F0)));

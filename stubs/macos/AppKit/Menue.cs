@@ -51,6 +51,7 @@ public static class Menue
     private static MenueZustand M(nint m) => Laufzeit.Von<MenueZustand>(m);
     private static EintragZustand E(nint e) => Laufzeit.Von<EintragZustand>(e);
     private static KnopfZustand K(nint k) => Laufzeit.Von<KnopfZustand>(k);
+    private static Bildobjekt B(nint b) => Laufzeit.Von<Bildobjekt>(b);
 
     internal static void Baue()
     {
@@ -84,19 +85,12 @@ public static class Menue
         e.Tu("setEnabled:", (s, a) => E(s).An = (byte)a.A != 0);
         e.Tu("setState:", (s, a) => E(s).Zustand = a.A);
         e.Tu("setKeyEquivalentModifierMask:", (s, a) => E(s).Maske = a.A);
-        e.Tu("setSubmenu:", (s, a) =>
-        {
-            Laufzeit.Behalte(a.A);
-            Laufzeit.Lass(E(s).Unter);
-            E(s).Unter = a.A;
-        });
+        e.Tu("setSubmenu:", (s, a) => AppKit.Halte(ref E(s).Unter, a.A));
 
         var app = Laufzeit.Finde("NSApplication")!;
         app.Tu("setMainMenu:", (s, a) =>
         {
-            Laufzeit.Behalte(a.A);
-            Laufzeit.Lass(_haupt);
-            _haupt = a.A;
+            AppKit.Halte(ref _haupt, a.A);
             ZeigeLeiste();
         });
         app.Tu("hide:", (s, a) => Laufzeit.Zeige("Anwendung ausgeblendet"));
@@ -132,10 +126,7 @@ public static class Menue
         // Klappt das Menü auf: wählt den Pfad von status-menue darin, sonst zeigt es das Menü.
         st.Tu("popUpStatusItemMenu:", (s, a) =>
         {
-            var z = Laufzeit.Von<StatusZustand>(s);
-            Laufzeit.Behalte(a.A);
-            Laufzeit.Lass(z.Menue);
-            z.Menue = a.A;
+            AppKit.Halte(ref Laufzeit.Von<StatusZustand>(s).Menue, a.A);
             var pfad = _wahl ?? [];
             _wahl = null;
             Oeffne(a.A, "Statusmenue", pfad);
@@ -145,10 +136,8 @@ public static class Menue
         k.Tu("setImage:", (s, a) =>
         {
             var alt = K(s).Bild;
-            var gleich = Bildmass(alt) == Bildmass(a.A) && (alt == 0 || Laufzeit.Von<Bildobjekt>(alt).Pixel.SequenceEqual(Laufzeit.Von<Bildobjekt>(a.A).Pixel));
-            Laufzeit.Behalte(a.A);
-            Laufzeit.Lass(alt);
-            K(s).Bild = a.A;
+            var gleich = Bildmass(alt) == Bildmass(a.A) && (alt == 0 || B(alt).Pixel.SequenceEqual(B(a.A).Pixel));
+            AppKit.Halte(ref K(s).Bild, a.A);
             if (!gleich) Laufzeit.Zeige("Statussymbol Bild " + Bildmass(a.A));
         });
         k.Tu("setToolTip:", (s, a) =>
@@ -162,7 +151,7 @@ public static class Menue
         k.Tu("setAction:", (s, a) => K(s).Aktion = a.A);
     }
 
-    private static string Bildmass(nint bild) => bild == 0 ? "keines" : Laufzeit.Von<Bildobjekt>(bild).Mass;
+    private static string Bildmass(nint bild) => bild == 0 ? "keines" : B(bild).Mass;
 
     // ---- Öffnen, Wählen, Tastenkürzel ----------------------------------------------
 
