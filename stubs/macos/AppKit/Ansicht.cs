@@ -48,7 +48,6 @@ public static class Ansicht
         var k = Laufzeit.Klasse<AnsichtZustand>("NSView", "NSResponder");
         k.Gib("initWithFrame:", (s, a) => { Von(s).Rahmen = a.Rechteck; return s; });
         k.Tu("setFrame:", (s, a) => Von(s).Rahmen = a.Rechteck);
-        k.Gib("frame", (s, a) => Von(s).Rahmen);
         k.Gib("bounds", (s, a) => new Rechteck(0, 0, Von(s).Rahmen.Breite, Von(s).Rahmen.Hoehe));
         k.Tu("setWantsLayer:", (s, a) =>
         {

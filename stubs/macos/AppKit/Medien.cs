@@ -111,14 +111,12 @@ public static class Medien
         i.Gib("duration", (s, a) => Laufzeit.Von<Medienposten>(s) is { Status: 1 } x ? Sekunden(x.Dauer) : new Zeit(0, 0, 17, 0));
 
         Laufzeit.Klasse("WKWebViewConfiguration", "NSObject");
-        var r = Laufzeit.Klasse<Anfrage>("NSURLRequest", "NSObject");
-        r.Meta.Gib("requestWithURL:", (s, a) =>
+        Laufzeit.Klasse<Anfrage>("NSURLRequest", "NSObject").Meta.Gib("requestWithURL:", (s, a) =>
         {
             var x = Laufzeit.Neu<Anfrage>("NSURLRequest");
             x.Url = Laufzeit.Behalte(a.A);
             return Laufzeit.Spaeter(x.Adresse);
         });
-        r.Gib("URL", (s, a) => Laufzeit.Von<Anfrage>(s).Url);
 
         var w = Laufzeit.Klasse<Webansicht>("WKWebView", "NSView");
         w.Gib("initWithFrame:configuration:", (s, a) => { W(s).Rahmen = a.Rechteck; return s; });

@@ -37,7 +37,6 @@ public static class Schirm
         var s = Laufzeit.Klasse("NSScreen", "NSObject");
         s.Meta.Gib("screens", (k, a) => Laufzeit.Feld(_schirm != 0 ? _schirm : _schirm = Laufzeit.Neu("NSScreen")));
         s.Gib("frame", (k, a) => Rahmen);
-        s.Gib("backingScaleFactor", (k, a) => Skalierung);
 
         Laufzeit.Klasse("NSAppearance", "NSObject")
             .Gib("name", (k, a) => Laufzeit.Text(Dunkel ? "NSAppearanceNameDarkAqua" : "NSAppearanceNameAqua"));
