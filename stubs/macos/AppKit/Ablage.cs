@@ -142,7 +142,7 @@ public static class Ablage
         }
         var info = Laufzeit.Neu<Ziehobjekt>("NSDraggingInfo");
         Laufzeit.Spaeter(info.Adresse);
-        info.Lage = Fenster.Stelle(f, w);
+        info.Lage = Fenster.AusBedienung(f, w);
         if (w.Length == 2)
         {
             var z = Von(_sitzung);

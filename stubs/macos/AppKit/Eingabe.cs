@@ -217,7 +217,7 @@ public static class Eingabe
     /// <summary>Der Zeiger geht nach X,Y im Inhalt; kommt er über ein Fenster, betritt er es.</summary>
     private static void Hin(FensterZustand f, string[] w)
     {
-        _lage = Fenster.Stelle(f, w);
+        _lage = Fenster.AusBedienung(f, w);
         if (_ueber == f) return;
         if (_ueber != null) Poste(_ueber, 9);
         _ueber = f;

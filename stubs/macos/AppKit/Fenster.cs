@@ -111,7 +111,7 @@ public static class Fenster
         => $"{AppKit.Z(r.X, f.InhaltHoehe - r.Y - r.Hoehe)} {AppKit.Z(r.Breite, r.Hoehe, 'x')}";
 
     /// <summary>Die Stelle X Y der Bedienung (Inhalt oben links 0,0) in Fensterkoordinaten.</summary>
-    public static Punkt Stelle(FensterZustand f, string[] w) => new(AppKit.Zahl(w[0]), f.InhaltHoehe - AppKit.Zahl(w[1]));
+    public static Punkt AusBedienung(FensterZustand f, string[] w) => new(AppKit.Zahl(w[0]), f.InhaltHoehe - AppKit.Zahl(w[1]));
 
     public static void Melde(FensterZustand f, string sel) => AppKit.Melde(f.Delegat, sel, f.Adresse);
 
