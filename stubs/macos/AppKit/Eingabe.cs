@@ -111,9 +111,9 @@ public static class Eingabe
     /// </summary>
     private static void Stelle(nint ereignis)
     {
-        if (!Nachrichten.ContainsKey(Von(ereignis).Typ)) return;
-        AppKit.Halte(ref _aktuell, ereignis);
         var z = Von(ereignis);
+        if (!Nachrichten.ContainsKey(z.Typ)) return;
+        AppKit.Halte(ref _aktuell, ereignis);
         if (z.Typ is 1 or 3 or 25) _knoepfe |= (nint)1 << (int)z.Knopf;
         if (z.Typ is 2 or 4 or 26) _knoepfe &= ~((nint)1 << (int)z.Knopf);
         if (z.Typ == 10 && (z.Flags & Menue.Befehl) != 0 && Menue.Kuerzel(z)) return;
