@@ -28,7 +28,6 @@ public class AnsichtZustand : Objekt
 public sealed class SchichtZustand : Objekt
 {
     public nint Inhalt;
-    public double Skalierung = 1;
     public bool Schneidet;
 
     protected internal override void Freigeben() => Laufzeit.Lass(Inhalt);
@@ -37,7 +36,6 @@ public sealed class SchichtZustand : Objekt
 /// <summary>Ein NSTrackingArea; der Besitzer wird nicht gehalten.</summary>
 public sealed class Verfolgungsbereich : Objekt
 {
-    public Rechteck Rahmen;
     public nint Optionen, Besitzer;
 }
 
@@ -45,25 +43,23 @@ public static class Ansicht
 {
     internal static void Baue()
     {
-        // Die Grundlage jeder Ansicht und jedes Fensters: Ereignisse ohne Empfänger verpuffen.
-        var r = Laufzeit.Klasse("NSResponder", "NSObject");
-        foreach (var sel in ("mouseDown: mouseUp: mouseDragged: mouseMoved: mouseEntered: mouseExited: " +
-                 "rightMouseDown: rightMouseUp: rightMouseDragged: otherMouseDown: otherMouseUp: " +
-                 "otherMouseDragged: scrollWheel: keyDown: keyUp: flagsChanged: cursorUpdate:").Split(' '))
-            r.Tu(sel, (s, a) => { });
-        r.Gib("acceptsFirstResponder", (s, a) => false);
+        Laufzeit.Klasse("NSResponder", "NSObject");
 
         var k = Laufzeit.Klasse<AnsichtZustand>("NSView", "NSResponder");
         k.Gib("initWithFrame:", (s, a) => { Von(s).Rahmen = a.Rechteck; return s; });
         k.Tu("setFrame:", (s, a) => Von(s).Rahmen = a.Rechteck);
-        k.Gib("frame", (s, a) => Von(s).Rahmen);
         k.Gib("bounds", (s, a) => new Rechteck(0, 0, Von(s).Rahmen.Breite, Von(s).Rahmen.Hoehe));
         k.Tu("setWantsLayer:", (s, a) =>
         {
             if ((byte)a.A != 0 && Von(s).Schicht == 0) Von(s).Schicht = Laufzeit.Neu("CALayer");
         });
         k.Gib("layer", (s, a) => Von(s).Schicht);
-        k.Tu("setHidden:", (s, a) => Von(s).Versteckt = (byte)a.A != 0);
+        // Der Behälter verbirgt eine fremde Ansicht, ohne dass sie selbst eine Nachricht bekommt.
+        k.Tu("setHidden:", (s, a) =>
+        {
+            Von(s).Versteckt = (byte)a.A != 0;
+            if (Von(s).Versteckt) Von(s).Unter.ForEach(Medien.ZeigeLage);
+        });
         k.Tu("addSubview:", (s, a) =>
         {
             Laufzeit.Behalte(a.A);
@@ -72,7 +68,6 @@ public static class Ansicht
             Von(a.A).Ober = s;
         });
         k.Tu("removeFromSuperview", (s, a) => Loese(s));
-        k.Gib("window", (s, a) => Fenster(s));
         k.Tu("addTrackingArea:", (s, a) => { Laufzeit.Behalte(a.A); Von(s).Verfolgung.Add(a.A); });
         k.Tu("registerForDraggedTypes:", (s, a) =>
         {
@@ -80,7 +75,6 @@ public static class Ansicht
             foreach (var t in Laufzeit.Eintraege(a.A)) Von(s).Ziehtypen.Add(Laufzeit.LiesText(t) ?? "");
         });
         k.Gib("isFlipped", (s, a) => false);
-        k.Gib("acceptsFirstMouse:", (s, a) => false);
         k.Tu("viewDidChangeEffectiveAppearance", (s, a) => { });
         // Nur aus Fensterkoordinaten (fromView: nil), wie der Host es verlangt.
         k.Gib("convertPoint:fromView:", (s, a) =>
@@ -90,21 +84,15 @@ public static class Ansicht
         });
 
         var l = Laufzeit.Klasse<SchichtZustand>("CALayer", "NSObject");
-        l.Tu("setContents:", (s, a) =>
-        {
-            var z = Laufzeit.Von<SchichtZustand>(s);
-            Laufzeit.Behalte(a.A);
-            Laufzeit.Lass(z.Inhalt);
-            z.Inhalt = a.A;
-        });
-        l.Tu("setContentsScale:", (s, a) => Laufzeit.Von<SchichtZustand>(s).Skalierung = a.F0);
+        l.Tu("setContents:", (s, a) => AppKit.Halte(ref Laufzeit.Von<SchichtZustand>(s).Inhalt, a.A));
+        l.Tu("setContentsScale:", (s, a) => { });
         l.Tu("setMasksToBounds:", (s, a) => Laufzeit.Von<SchichtZustand>(s).Schneidet = (byte)a.A != 0);
 
         var t = Laufzeit.Klasse<Verfolgungsbereich>("NSTrackingArea", "NSObject");
         t.Gib("initWithRect:options:owner:userInfo:", (s, a) =>
         {
             var v = Laufzeit.Von<Verfolgungsbereich>(s);
-            (v.Rahmen, v.Optionen, v.Besitzer) = (a.Rechteck, a.A, a.B);
+            (v.Optionen, v.Besitzer) = (a.A, a.B);
             return s;
         });
     }

@@ -6,7 +6,6 @@ public sealed class Ereignis : Objekt
 {
     public nint Typ, Flags, Fensternummer;
     public Punkt Lage;
-    public double Zeit;
     // Maus, Rad und Tasten (Eingabe.cs).
     public nint Knopf, Code;
     public double Dx, Dy;
@@ -21,32 +20,16 @@ public static class Anwendung
     private static nint _erscheinung;
     private static readonly List<nint> Schlange = [];
 
-    /// <summary>
-    /// Was sendEvent: mit einem Ereignis einer Art tut. Arten ohne Eintrag verpuffen, so das
-    /// Anwendungsereignis (15), mit dem der Host seine Schleife anstößt.
-    /// </summary>
-    public static readonly Dictionary<nint, Action<nint>> Zustellung = [];
-
     internal static void Baue()
     {
         var k = Laufzeit.Klasse("NSApplication", "NSResponder");
         k.Meta.Gib("sharedApplication", (s, a) => Geteilt != 0 ? Geteilt : Geteilt = Laufzeit.Neu("NSApplication"));
         k.Gib("setActivationPolicy:", (s, a) => true);
         k.Tu("setDelegate:", (s, a) => Delegat = a.A);
-        k.Gib("delegate", (s, a) => Delegat);
-        k.Tu("finishLaunching", (s, a) =>
-        {
-            if (Delegat != 0 && Laufzeit.Versteht(Delegat, "applicationDidFinishLaunching:"))
-                Laufzeit.Sende(Delegat, "applicationDidFinishLaunching:",
-                    Laufzeit.Mitteilung("NSApplicationDidFinishLaunchingNotification", s));
-        });
+        k.Tu("finishLaunching", (s, a) => AppKit.Melde(Delegat, "applicationDidFinishLaunching:", s));
         k.Tu("activateIgnoringOtherApps:", (s, a) => { });
         k.Gib("effectiveAppearance", (s, a) => _erscheinung != 0 ? _erscheinung : _erscheinung = Laufzeit.Neu("NSAppearance"));
         k.Gib("nextEventMatchingMask:untilDate:inMode:dequeue:", (s, a) => Bedienung.Naechstes());
-        k.Tu("sendEvent:", (s, a) =>
-        {
-            if (Zustellung.TryGetValue(Laufzeit.Von<Ereignis>(a.A).Typ, out var stelle)) stelle(a.A);
-        });
         k.Tu("updateWindows", (s, a) => { });
         k.Tu("postEvent:atStart:", (s, a) => Stelle(a.A, (byte)a.B != 0));
 
@@ -54,7 +37,7 @@ public static class Anwendung
         e.Meta.Gib("otherEventWithType:location:modifierFlags:timestamp:windowNumber:context:subtype:data1:data2:", (s, a) =>
         {
             var z = Laufzeit.Neu<Ereignis>("NSEvent");
-            (z.Typ, z.Lage, z.Flags, z.Zeit, z.Fensternummer) = (a.A, a.Punkt, a.B, a.F2, a.C);
+            (z.Typ, z.Lage, z.Flags, z.Fensternummer) = (a.A, a.Punkt, a.B, a.C);
             return Laufzeit.Spaeter(z.Adresse);
         });
         e.Gib("type", (s, a) => Laufzeit.Von<Ereignis>(s).Typ);
@@ -88,7 +71,7 @@ public static class Anwendung
     private static void Adresse(string[] w)
     {
         var urls = w.Select(u => Laufzeit.Adresse(u.StartsWith('/') ? new Uri(u).AbsoluteUri : u)).ToArray();
-        if (Delegat != 0 && Laufzeit.Versteht(Delegat, "application:openURLs:"))
+        if (Laufzeit.Versteht(Delegat, "application:openURLs:"))
             Laufzeit.Sende(Delegat, "application:openURLs:", Geteilt, Laufzeit.Feld(urls));
     }
 }

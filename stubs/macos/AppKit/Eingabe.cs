@@ -45,8 +45,9 @@ public static class Eingabe
 
     internal static void Baue()
     {
-        foreach (var art in Nachrichten.Keys) Anwendung.Zustellung[art] = Stelle;
-        Laufzeit.Finde("NSApplication")!.Gib("currentEvent", (s, a) => _aktuell);
+        var app = Laufzeit.Finde("NSApplication")!;
+        app.Tu("sendEvent:", (s, a) => Stelle(a.A));
+        app.Gib("currentEvent", (s, a) => _aktuell);
 
         var e = Laufzeit.Finde("NSEvent")!;
         e.Meta.Gib("pressedMouseButtons", (s, a) => _knoepfe);
@@ -92,8 +93,8 @@ public static class Eingabe
         c.Gib("initWithImage:hotSpot:", (s, a) =>
         {
             var b = Laufzeit.Von<Bildobjekt>(a.A);
-            Laufzeit.Von<Zeigerobjekt>(s).Name = Laufzeit.Von<Bild>(b.Cg).Pixel.All(p => p >> 24 == 0) ? "verborgen"
-                : $"Bild {AppKit.Z(b.Groesse.X)}x{AppKit.Z(b.Groesse.Y)} Hotspot {AppKit.Z(a.F0)},{AppKit.Z(a.F1)}";
+            Laufzeit.Von<Zeigerobjekt>(s).Name = b.Pixel.All(p => p >> 24 == 0) ? "verborgen"
+                : $"Bild {b.Mass} Hotspot {AppKit.Z(a.F0, a.F1)}";
             return s;
         });
         c.Tu("set", (s, a) => SetzeZeiger(s));
@@ -105,19 +106,17 @@ public static class Eingabe
 
     /// <summary>
     /// sendEvent: von NSApp: merkt das Ereignis als das laufende und die gedrückten Knöpfe; ein
-    /// Tastendruck mit Befehl geht erst ans Hauptmenü, sonst geht alles an sein Fenster.
+    /// Tastendruck mit Befehl geht erst ans Hauptmenü, sonst geht alles an sein Fenster. Andere Arten
+    /// verpuffen, so das Anwendungsereignis (15), mit dem der Host seine Schleife anstößt.
     /// </summary>
     private static void Stelle(nint ereignis)
     {
-        Laufzeit.Behalte(ereignis);
-        Laufzeit.Lass(_aktuell);
-        _aktuell = ereignis;
         var z = Von(ereignis);
+        if (!Nachrichten.ContainsKey(z.Typ)) return;
+        AppKit.Halte(ref _aktuell, ereignis);
         if (z.Typ is 1 or 3 or 25) _knoepfe |= (nint)1 << (int)z.Knopf;
         if (z.Typ is 2 or 4 or 26) _knoepfe &= ~((nint)1 << (int)z.Knopf);
-        if (z.Typ == 10 && (z.Flags & 1 << 20) != 0 && Laufzeit.Versteht(Anwendung.Geteilt, "mainMenu")
-            && Laufzeit.Sende(Anwendung.Geteilt, "mainMenu") is var menue and not 0
-            && Laufzeit.SendeJa(menue, "performKeyEquivalent:", ereignis)) return;
+        if (z.Typ == 10 && (z.Flags & Menue.Befehl) != 0 && Menue.Kuerzel(z)) return;
         if (Fenster.Alle.FirstOrDefault(f => f.Nummer == z.Fensternummer) is { } fenster)
             Laufzeit.Sende(fenster.Adresse, "sendEvent:", ereignis);
     }
@@ -185,7 +184,7 @@ public static class Eingabe
         var k = Laufzeit.Sel("firstRectForCharacterRange:actualRange:");
         var r = ((delegate* unmanaged<nint, nint, Bereich, Bereich*, Rechteck>)Laufzeit.Imp(ansicht, k))(
             ansicht, k, new Bereich(0, text.Length), null);
-        Laufzeit.Zeige($"Eingabemethode \"{text}\" Kandidaten bei {AppKit.Z(r.X)},{AppKit.Z(Schirm.Hoehe - r.Y)}");
+        Laufzeit.Zeige($"Eingabemethode \"{text}\" Kandidaten bei {AppKit.Z(r.X, Schirm.Hoehe - r.Y)}");
     }
 
     private static unsafe void Fuege(nint ansicht, string text)
@@ -199,19 +198,11 @@ public static class Eingabe
     private static void SetzeZeiger(nint zeiger)
     {
         if (zeiger == _zeiger) return;
-        Laufzeit.Behalte(zeiger);
-        Laufzeit.Lass(_zeiger);
-        _zeiger = zeiger;
+        AppKit.Halte(ref _zeiger, zeiger);
         Laufzeit.Zeige("Zeiger " + Laufzeit.Von<Zeigerobjekt>(zeiger).Name);
     }
 
     // ---- Bedienung ----------------------------------------------------------------
-
-    private static void Mit(Action<FensterZustand> tu)
-    {
-        if (Fenster.Vorderstes is { } f) tu(f);
-        else Laufzeit.Zeige("kein Fenster");
-    }
 
     /// <summary>Reiht ein Ereignis für das Fenster ein, an der Lage des Zeigers, mit den gehaltenen Umschaltern.</summary>
     private static void Poste(FensterZustand f, nint art, Action<Ereignis>? fuelle = null)
@@ -226,7 +217,7 @@ public static class Eingabe
     /// <summary>Der Zeiger geht nach X,Y im Inhalt; kommt er über ein Fenster, betritt er es.</summary>
     private static void Hin(FensterZustand f, string[] w)
     {
-        _lage = new Punkt(AppKit.Zahl(w[0]), f.InhaltHoehe - AppKit.Zahl(w[1]));
+        _lage = Fenster.AusBedienung(f, w);
         if (_ueber == f) return;
         if (_ueber != null) Poste(_ueber, 9);
         _ueber = f;
@@ -247,7 +238,7 @@ public static class Eingabe
     [Befehl("lasse")]
     private static void Lasse(string[] w) => Knopf(w, [2, 4, 26]);
 
-    private static void Knopf(string[] w, nint[] arten) => Mit(f =>
+    private static void Knopf(string[] w, nint[] arten) => Fenster.MitVorderstem(f =>
     {
         var k = w.Length < 3 ? 0 : w[2] == "rechts" ? 1 : w[2] == "mitte" ? 2 : throw new FormatException();
         Hin(f, w);
@@ -256,7 +247,7 @@ public static class Eingabe
 
     /// <summary><c>bewege X Y</c>: mit gedrücktem Knopf ein Ziehen.</summary>
     [Befehl("bewege")]
-    private static void Bewege(string[] w) => Mit(f =>
+    private static void Bewege(string[] w) => Fenster.MitVorderstem(f =>
     {
         Hin(f, w);
         Poste(f, (_knoepfe & 1) != 0 ? 6 : (_knoepfe & 2) != 0 ? 7 : _knoepfe != 0 ? 27 : 5);
@@ -271,7 +262,7 @@ public static class Eingabe
 
     /// <summary><c>rad DX DY [fein]</c>: an der Lage des Zeigers.</summary>
     [Befehl("rad")]
-    private static void Rad(string[] w) => Mit(f =>
+    private static void Rad(string[] w) => Fenster.MitVorderstem(f =>
     {
         var (dx, dy) = (AppKit.Zahl(w[0]), AppKit.Zahl(w[1]));
         Poste(f, 22, e => (e.Dx, e.Dy, e.Fein) = (dx, dy, w.Length > 2 && w[2] == "fein"));
@@ -292,7 +283,7 @@ public static class Eingabe
         var (code, zeichen) = Name(w[0]) ?? throw new FormatException();
         var flags = _umschalter | Maske(w[1..]);
         if ((flags & 1 << 17) != 0 && code < Gross.Length) zeichen = Gross[code];
-        Mit(f => Taste(f, code, zeichen, flags, w.Contains("wiederholt")));
+        Fenster.MitVorderstem(f => Taste(f, code, zeichen, flags, w.Contains("wiederholt")));
     }
 
     private static (int, char)? Name(string n) => n switch
@@ -314,7 +305,7 @@ public static class Eingabe
 
     /// <summary><c>tippe TEXT</c>: jedes Zeichen mit seiner Taste, Großbuchstaben und Zeichen oben mit Umschalt.</summary>
     [Befehl("tippe")]
-    private static void Tippe(string[] w) => Mit(f =>
+    private static void Tippe(string[] w) => Fenster.MitVorderstem(f =>
     {
         foreach (var c in Bedienung.Rest)
         {
@@ -326,7 +317,7 @@ public static class Eingabe
 
     /// <summary><c>umschalter [umschalt] [ctrl] [wahl] [befehl]</c>: genau diese sind jetzt gedrückt.</summary>
     [Befehl("umschalter")]
-    private static void Umschalter(string[] w) => Mit(f =>
+    private static void Umschalter(string[] w) => Fenster.MitVorderstem(f =>
     {
         var neu = Maske(w);
         foreach (var (bit, code) in new[] { (Umschalt, 56), (Ctrl, 59), (Wahl, 58), (Befehl, 55) })
@@ -339,7 +330,7 @@ public static class Eingabe
 
     /// <summary><c>ime TEXT</c>: das Eingabeverfahren setzt TEXT zusammen (markierter Text).</summary>
     [Befehl("ime")]
-    private static void Ime(string[] w) => Mit(f =>
+    private static void Ime(string[] w) => Fenster.MitVorderstem(f =>
     {
         var v = Erster(f);
         if (Laufzeit.Sende(v, "inputContext") != 0) Markiere(v, Bedienung.Rest);
@@ -347,7 +338,7 @@ public static class Eingabe
 
     /// <summary><c>ime-fertig</c>: das Eingabeverfahren übergibt den zusammengesetzten Text.</summary>
     [Befehl("ime-fertig")]
-    private static void ImeFertig(string[] w) => Mit(f =>
+    private static void ImeFertig(string[] w) => Fenster.MitVorderstem(f =>
     {
         var text = _markiert;
         _markiert = "";

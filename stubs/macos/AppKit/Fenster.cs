@@ -9,9 +9,8 @@ public sealed class FensterZustand : Objekt
     public int Nummer;
     public string Titel = "";
     public Rechteck Rahmen, VorZoom, VorVollbild;
-    public nuint Stil, Sammlung;
+    public nuint Stil;
     public nint Inhalt, Delegat, Eltern;
-    public readonly List<nint> Kinder = [];
     public bool Sichtbar, Geschlossen, Minimiert, Gezoomt, MausBewegung;
 
     public bool Vollbild => (Stil & VollbildBit) != 0;
@@ -57,19 +56,14 @@ public static class Fenster
         k.Tu("setContentView:", (s, a) =>
         {
             var f = Von(s);
-            Laufzeit.Behalte(a.A);
-            Laufzeit.Lass(f.Inhalt);
-            f.Inhalt = a.A;
+            AppKit.Halte(ref f.Inhalt, a.A);
             Ansicht.Von(a.A).Fenster = s;
             PasseInhaltAn(f);
         });
-        k.Gib("contentView", (s, a) => Von(s).Inhalt);
         k.Tu("setDelegate:", (s, a) => Von(s).Delegat = a.A);
-        k.Gib("delegate", (s, a) => Von(s).Delegat);
-        k.Tu("setCollectionBehavior:", (s, a) => Von(s).Sammlung = (nuint)a.A);
+        k.Tu("setCollectionBehavior:", (s, a) => { });
         k.Tu("setAcceptsMouseMovedEvents:", (s, a) => Von(s).MausBewegung = (byte)a.A != 0);
         k.Tu("setTitle:", (s, a) => SetzeTitel(Von(s), Laufzeit.LiesText(a.A) ?? ""));
-        k.Gib("title", (s, a) => Laufzeit.Text(Von(s).Titel));
         k.Gib("backingScaleFactor", (s, a) => Schirm.Skalierung);
         k.Gib("frame", (s, a) => Von(s).Rahmen);
         k.Gib("contentRectForFrameRect:", (s, a) =>
@@ -99,30 +93,27 @@ public static class Fenster
         k.Tu("zoom:", (s, a) => Zoome(Von(s)));
         k.Tu("toggleFullScreen:", (s, a) => Vollbild(Von(s)));
         k.Gib("parentWindow", (s, a) => Von(s).Eltern);
-        k.Tu("addChildWindow:ordered:", (s, a) => { Von(s).Kinder.Add(a.A); Von(a.A).Eltern = s; });
-        k.Tu("removeChildWindow:", (s, a) => { Von(s).Kinder.Remove(a.A); Von(a.A).Eltern = 0; });
+        k.Tu("addChildWindow:ordered:", (s, a) => Von(a.A).Eltern = s);
+        k.Tu("removeChildWindow:", (s, a) => Von(a.A).Eltern = 0);
     }
 
     // ---- Zeilen und Mitteilungen ----------------------------------------------
 
     public static void Zeile(FensterZustand f, string text) => Laufzeit.Zeige($"Fenster {f.Nummer} {text}");
 
-    public static string Groesse(FensterZustand f) => $"{AppKit.Z(f.Rahmen.Breite)}x{AppKit.Z(f.InhaltHoehe)}";
+    public static string Groesse(FensterZustand f) => AppKit.Z(f.Rahmen.Breite, f.InhaltHoehe, 'x');
 
     /// <summary>Die obere linke Ecke des Inhalts, vom oberen linken Rand des Bildschirms gemessen.</summary>
-    public static string Lage(FensterZustand f)
-        => $"{AppKit.Z(f.Rahmen.X)},{AppKit.Z(Schirm.Hoehe - f.Rahmen.Y - f.InhaltHoehe)}";
+    public static string Lage(FensterZustand f) => AppKit.Z(f.Rahmen.X, Schirm.Hoehe - f.Rahmen.Y - f.InhaltHoehe);
 
-    /// <summary>
-    /// Schickt dem Delegaten eine Fenstermitteilung, wenn er sie versteht, etwa windowDidResize:
-    /// mit einer NSWindowDidResizeNotification.
-    /// </summary>
-    public static void Melde(FensterZustand f, string sel)
-    {
-        if (f.Delegat == 0 || !Laufzeit.Versteht(f.Delegat, sel)) return;
-        var name = "NS" + char.ToUpperInvariant(sel[0]) + sel[1..^1] + "Notification";
-        Laufzeit.Sende(f.Delegat, sel, Laufzeit.Mitteilung(name, f.Adresse));
-    }
+    /// <summary>Ein Rechteck in Fensterkoordinaten als „X,Y BxH“, gezählt wie die Bedienung (Inhalt oben links 0,0).</summary>
+    public static string Text(FensterZustand f, Rechteck r)
+        => $"{AppKit.Z(r.X, f.InhaltHoehe - r.Y - r.Hoehe)} {AppKit.Z(r.Breite, r.Hoehe, 'x')}";
+
+    /// <summary>Die Stelle X Y der Bedienung (Inhalt oben links 0,0) in Fensterkoordinaten.</summary>
+    public static Punkt AusBedienung(FensterZustand f, string[] w) => new(AppKit.Zahl(w[0]), f.InhaltHoehe - AppKit.Zahl(w[1]));
+
+    public static void Melde(FensterZustand f, string sel) => AppKit.Melde(f.Delegat, sel, f.Adresse);
 
     // ---- Geometrie -------------------------------------------------------------
 
@@ -206,15 +197,10 @@ public static class Fenster
         if (neu == _vorne) return;
         var alt = _vorne;
         _vorne = neu;
-        if (alt is { Geschlossen: false })
-        {
-            Melde(alt, "windowDidResignKey:");
-            Melde(alt, "windowDidResignMain:");
-        }
+        if (alt is { Geschlossen: false }) Melde(alt, "windowDidResignKey:");
         if (neu is null) return;
         Zeile(neu, "vorne");
         Melde(neu, "windowDidBecomeKey:");
-        Melde(neu, "windowDidBecomeMain:");
     }
 
     public static void Minimiere(FensterZustand f, bool ja)
@@ -231,7 +217,7 @@ public static class Fenster
     public static void FrageSchliessen(FensterZustand f)
     {
         if (f.Geschlossen) return;
-        if (f.Delegat != 0 && Laufzeit.Versteht(f.Delegat, "windowShouldClose:")
+        if (Laufzeit.Versteht(f.Delegat, "windowShouldClose:")
             && !Laufzeit.SendeJa(f.Delegat, "windowShouldClose:", f.Adresse)) return;
         Schliesse(f);
     }
@@ -246,7 +232,6 @@ public static class Fenster
         f.Geschlossen = true;
         Alle.Remove(f);
         Ordnung.Remove(f);
-        if (f.Eltern != 0) Von(f.Eltern).Kinder.Remove(f.Adresse);
         if (f.Sichtbar) Zeile(f, "geschlossen");
         Melde(f, "windowWillClose:");
         PruefeVorne();
@@ -265,7 +250,7 @@ public static class Fenster
     // ---- Bedienung ----------------------------------------------------------------
 
     /// <summary>Das vorderste Fenster für einen Befehl, oder eine Zeile, dass es keines gibt.</summary>
-    private static void MitVorderstem(Action<FensterZustand> tu)
+    internal static void MitVorderstem(Action<FensterZustand> tu)
     {
         if (Vorderstes is { } f) tu(f);
         else Laufzeit.Zeige("kein Fenster");

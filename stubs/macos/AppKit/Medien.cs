@@ -20,8 +20,7 @@ public class Systemansicht : AnsichtZustand
 /// <summary>AVPlayerView; hält seinen Spieler.</summary>
 public sealed class Spielansicht : Systemansicht
 {
-    public nint Spieler, Stil;
-    public string Fuellung = "AVLayerVideoGravityResizeAspect";
+    public nint Spieler;
 
     protected internal override void Freigeben()
     {
@@ -81,23 +80,16 @@ public static class Medien
     {
         var v = Laufzeit.Klasse<Spielansicht>("AVPlayerView", "NSView");
         v.Tu("setFrame:", SetzeRahmen);
-        v.Tu("setPlayer:", (s, a) =>
-        {
-            var z = Laufzeit.Von<Spielansicht>(s);
-            Laufzeit.Behalte(a.A);
-            Laufzeit.Lass(z.Spieler);
-            z.Spieler = a.A;
-        });
-        v.Tu("setControlsStyle:", (s, a) => Laufzeit.Von<Spielansicht>(s).Stil = a.A);
-        v.Tu("setVideoGravity:", (s, a) => Laufzeit.Von<Spielansicht>(s).Fuellung = Laufzeit.LiesText(a.A)!);
+        v.Tu("setPlayer:", (s, a) => AppKit.Halte(ref Laufzeit.Von<Spielansicht>(s).Spieler, a.A));
+        v.Tu("setControlsStyle:", (s, a) => { });
+        v.Tu("setVideoGravity:", (s, a) => { });
 
         var p = Laufzeit.Klasse<Spieler>("AVPlayer", "NSObject");
         p.Gib("currentItem", (s, a) => S(s).Posten);
         p.Tu("replaceCurrentItemWithPlayerItem:", (s, a) =>
         {
-            Laufzeit.Behalte(a.A);
-            Laufzeit.Lass(S(s).Posten);
-            (S(s).Posten, S(s).Stand, S(s).Seit) = (a.A, 0, Laufzeit.Jetzt);
+            AppKit.Halte(ref S(s).Posten, a.A);
+            (S(s).Stand, S(s).Seit) = (0, Laufzeit.Jetzt);
         });
         p.Gib("rate", (s, a) => Schreibe(S(s)).Rate);
         p.Tu("setRate:", (s, a) => SetzeRate(S(s), Arg.AlsFloat(a.F0)));
@@ -119,14 +111,12 @@ public static class Medien
         i.Gib("duration", (s, a) => Laufzeit.Von<Medienposten>(s) is { Status: 1 } x ? Sekunden(x.Dauer) : new Zeit(0, 0, 17, 0));
 
         Laufzeit.Klasse("WKWebViewConfiguration", "NSObject");
-        var r = Laufzeit.Klasse<Anfrage>("NSURLRequest", "NSObject");
-        r.Meta.Gib("requestWithURL:", (s, a) =>
+        Laufzeit.Klasse<Anfrage>("NSURLRequest", "NSObject").Meta.Gib("requestWithURL:", (s, a) =>
         {
             var x = Laufzeit.Neu<Anfrage>("NSURLRequest");
             x.Url = Laufzeit.Behalte(a.A);
             return Laufzeit.Spaeter(x.Adresse);
         });
-        r.Gib("URL", (s, a) => Laufzeit.Von<Anfrage>(s).Url);
 
         var w = Laufzeit.Klasse<Webansicht>("WKWebView", "NSView");
         w.Gib("initWithFrame:configuration:", (s, a) => { W(s).Rahmen = a.Rechteck; return s; });
@@ -139,15 +129,6 @@ public static class Medien
             W(s).Zeitgeber = 0;
         });
         w.Tu("ersatzNavigationFertig:", (s, a) => Navigiert(s));
-
-        // Der Behälter verbirgt eine fremde Ansicht, ohne dass sie selbst eine Nachricht bekommt.
-        Laufzeit.Finde("NSView")!.Tu("setHidden:", (s, a) =>
-        {
-            Ansicht.Von(s).Versteckt = (byte)a.A != 0;
-            if ((byte)a.A == 0) return;
-            foreach (var u in Ansicht.Von(s).Unter)
-                if (Laufzeit.Von(u) is Systemansicht) ZeigeLage(u);
-        });
     }
 
     // ---- Medien -----------------------------------------------------------------
@@ -249,24 +230,22 @@ public static class Medien
     /// <summary>
     /// Zeigt, wo die Ansicht im Inhalt ihres Fensters liegt (oben links 0,0) und welcher Teil davon
     /// sichtbar ist (geschnitten mit jeder Oberansicht, deren Schicht zuschneidet), oder dass sie verborgen ist.
+    /// Andere Ansichten übergeht es.
     /// </summary>
-    private static void ZeigeLage(nint ansicht)
+    internal static void ZeigeLage(nint ansicht)
     {
-        var z = Laufzeit.Von<Systemansicht>(ansicht);
         var fenster = Ansicht.Fenster(ansicht);
-        if (fenster == 0) return;
+        if (Laufzeit.Von(ansicht) is not Systemansicht z || fenster == 0) return;
         z.Ort = Fenster.Von(fenster);
         var ganz = Ansicht.ImFenster(ansicht);
-        var sichtbar = ganz;
-        var (verborgen, hoehe) = (false, 0.0);
+        var (sichtbar, verborgen) = (ganz, false);
         for (var o = ansicht; o != 0; o = Ansicht.Von(o).Ober)
         {
             var v = Ansicht.Von(o);
             verborgen |= v.Versteckt;
             if (v.Schicht != 0 && Laufzeit.Von<SchichtZustand>(v.Schicht).Schneidet) sichtbar = Schnitt(sichtbar, Ansicht.ImFenster(o));
-            hoehe = v.Rahmen.Hoehe;
         }
-        var text = verborgen ? "verborgen" : $"bei {Text(ganz, hoehe)}, sichtbar {Text(sichtbar, hoehe)}";
+        var text = verborgen ? "verborgen" : $"bei {Fenster.Text(z.Ort, ganz)}, sichtbar {Fenster.Text(z.Ort, sichtbar)}";
         if (text == z.Gezeigt) return;
         z.Gezeigt = text;
         Fenster.Zeile(z.Ort, $"{z.Klasse.Name} {text}");
@@ -277,8 +256,4 @@ public static class Medien
         double x = Math.Max(a.X, b.X), y = Math.Max(a.Y, b.Y);
         return new(x, y, Math.Max(0, Math.Min(a.X + a.Breite, b.X + b.Breite) - x), Math.Max(0, Math.Min(a.Y + a.Hoehe, b.Y + b.Hoehe) - y));
     }
-
-    /// <summary>Ein Rechteck in Fensterkoordinaten als Lage oben links im Inhalt der Höhe h.</summary>
-    private static string Text(Rechteck r, double h)
-        => $"{AppKit.Z(r.X)},{AppKit.Z(h - r.Y - r.Hoehe)} {AppKit.Z(r.Breite)}x{AppKit.Z(r.Hoehe)}";
 }

@@ -51,6 +51,7 @@ public static class Menue
     private static MenueZustand M(nint m) => Laufzeit.Von<MenueZustand>(m);
     private static EintragZustand E(nint e) => Laufzeit.Von<EintragZustand>(e);
     private static KnopfZustand K(nint k) => Laufzeit.Von<KnopfZustand>(k);
+    private static Bildobjekt B(nint b) => Laufzeit.Von<Bildobjekt>(b);
 
     internal static void Baue()
     {
@@ -65,7 +66,6 @@ public static class Menue
             M(s).Eintraege.Clear();
             foreach (var e in alte) Laufzeit.Lass(e);
         });
-        m.Gib("performKeyEquivalent:", (s, a) => Kuerzel(s, a.A));
 
         var e = Laufzeit.Klasse<EintragZustand>("NSMenuItem", "NSObject");
         e.Meta.Gib("separatorItem", (s, a) =>
@@ -85,29 +85,17 @@ public static class Menue
         e.Tu("setEnabled:", (s, a) => E(s).An = (byte)a.A != 0);
         e.Tu("setState:", (s, a) => E(s).Zustand = a.A);
         e.Tu("setKeyEquivalentModifierMask:", (s, a) => E(s).Maske = a.A);
-        e.Tu("setSubmenu:", (s, a) =>
-        {
-            Laufzeit.Behalte(a.A);
-            Laufzeit.Lass(E(s).Unter);
-            E(s).Unter = a.A;
-        });
+        e.Tu("setSubmenu:", (s, a) => AppKit.Halte(ref E(s).Unter, a.A));
 
         var app = Laufzeit.Finde("NSApplication")!;
         app.Tu("setMainMenu:", (s, a) =>
         {
-            Laufzeit.Behalte(a.A);
-            Laufzeit.Lass(_haupt);
-            _haupt = a.A;
-            Laufzeit.Zeige("Menueleiste: " + string.Join(" | ", M(a.A).Eintraege.Select(x => E(x).Titel)));
+            AppKit.Halte(ref _haupt, a.A);
+            ZeigeLeiste();
         });
-        app.Gib("mainMenu", (s, a) => _haupt);
         app.Tu("hide:", (s, a) => Laufzeit.Zeige("Anwendung ausgeblendet"));
         app.Tu("hideOtherApplications:", (s, a) => Laufzeit.Zeige("andere Anwendungen ausgeblendet"));
         app.Tu("unhideAllApplications:", (s, a) => Laufzeit.Zeige("alle Anwendungen eingeblendet"));
-
-        // Die Umschalter jetzt; der Eingabeteil gibt sie, sonst ist keiner gedrückt.
-        var ereignis = Laufzeit.Finde("NSEvent")!;
-        if (!Laufzeit.Versteht(ereignis.Adresse, "modifierFlags")) ereignis.Meta.Gib("modifierFlags", (s, a) => (nint)0);
 
         var leiste = Laufzeit.Klasse("NSStatusBar", "NSObject");
         leiste.Meta.Gib("systemStatusBar", (s, a) => _leiste != 0 ? _leiste : _leiste = Laufzeit.Neu("NSStatusBar"));
@@ -138,10 +126,7 @@ public static class Menue
         // Klappt das Menü auf: wählt den Pfad von status-menue darin, sonst zeigt es das Menü.
         st.Tu("popUpStatusItemMenu:", (s, a) =>
         {
-            var z = Laufzeit.Von<StatusZustand>(s);
-            Laufzeit.Behalte(a.A);
-            Laufzeit.Lass(z.Menue);
-            z.Menue = a.A;
+            AppKit.Halte(ref Laufzeit.Von<StatusZustand>(s).Menue, a.A);
             var pfad = _wahl ?? [];
             _wahl = null;
             Oeffne(a.A, "Statusmenue", pfad);
@@ -151,10 +136,8 @@ public static class Menue
         k.Tu("setImage:", (s, a) =>
         {
             var alt = K(s).Bild;
-            var gleich = Bildmass(alt) == Bildmass(a.A) && (alt == 0 || Pixel(alt).SequenceEqual(Pixel(a.A)));
-            Laufzeit.Behalte(a.A);
-            Laufzeit.Lass(alt);
-            K(s).Bild = a.A;
+            var gleich = Bildmass(alt) == Bildmass(a.A) && (alt == 0 || B(alt).Pixel.SequenceEqual(B(a.A).Pixel));
+            AppKit.Halte(ref K(s).Bild, a.A);
             if (!gleich) Laufzeit.Zeige("Statussymbol Bild " + Bildmass(a.A));
         });
         k.Tu("setToolTip:", (s, a) =>
@@ -168,18 +151,14 @@ public static class Menue
         k.Tu("setAction:", (s, a) => K(s).Aktion = a.A);
     }
 
-    private static string Bildmass(nint bild)
-        => bild == 0 ? "keines" : $"{AppKit.Z(Laufzeit.Von<Bildobjekt>(bild).Groesse.X)}x{AppKit.Z(Laufzeit.Von<Bildobjekt>(bild).Groesse.Y)}";
-
-    private static uint[] Pixel(nint bild) => Laufzeit.Von<Bild>(Laufzeit.Von<Bildobjekt>(bild).Cg).Pixel;
+    private static string Bildmass(nint bild) => bild == 0 ? "keines" : B(bild).Mass;
 
     // ---- Öffnen, Wählen, Tastenkürzel ----------------------------------------------
 
     /// <summary>Vor dem Öffnen: menuNeedsUpdate: an den Delegaten, wenn er es versteht.</summary>
     private static void Auffrischen(nint menue)
     {
-        var d = M(menue).Delegat;
-        if (d != 0 && Laufzeit.Versteht(d, "menuNeedsUpdate:")) Laufzeit.Sende(d, "menuNeedsUpdate:", menue);
+        if (Laufzeit.Versteht(M(menue).Delegat, "menuNeedsUpdate:")) Laufzeit.Sende(M(menue).Delegat, "menuNeedsUpdate:", menue);
     }
 
     /// <summary>Öffnet ein Menü; ohne Pfad zeigt es seinen Inhalt, sonst wird darin gewählt.</summary>
@@ -216,14 +195,16 @@ public static class Menue
         else Laufzeit.Zeige($"niemand versteht {Laufzeit.Name(t.Aktion)}");
     }
 
+    /// <summary>Ein Tastendruck geht erst ans Hauptmenü: führt er dort einen Eintrag aus?</summary>
+    internal static bool Kuerzel(Ereignis ereignis) => _haupt != 0 && Kuerzel(_haupt, ereignis);
+
     /// <summary>
-    /// performKeyEquivalent:: der erste freie Eintrag mit dieser Taste und diesen Umschaltern, auch in
-    /// Untermenüs (die sich vorher auffrischen wie beim Öffnen), führt seine Aktion aus.
+    /// Der erste freie Eintrag mit dieser Taste und diesen Umschaltern, auch in Untermenüs (die sich
+    /// vorher auffrischen wie beim Öffnen), führt seine Aktion aus.
     /// </summary>
-    private static bool Kuerzel(nint menue, nint ereignis)
+    private static bool Kuerzel(nint menue, Ereignis ereignis)
     {
-        var zeichen = Laufzeit.LiesText(Laufzeit.Sende(ereignis, "charactersIgnoringModifiers"));
-        var maske = Laufzeit.Sende(ereignis, "modifierFlags") & 0x1E0000;  // Umschalt, Ctrl, Wahl, Befehl
+        var maske = ereignis.Flags & 0x1E0000;  // Umschalt, Ctrl, Wahl, Befehl
         foreach (var x in M(menue).Eintraege)
         {
             var t = E(x);
@@ -232,7 +213,7 @@ public static class Menue
                 Auffrischen(t.Unter);
                 if (Kuerzel(t.Unter, ereignis)) return true;
             }
-            else if (t.An && t.Taste.Length > 0 && t.Taste == zeichen && t.Maske == maske)
+            else if (t.An && t.Taste.Length > 0 && t.Taste == ereignis.Ohne && t.Maske == maske)
             {
                 Fuehre(x);
                 return true;
@@ -252,12 +233,17 @@ public static class Menue
         return teile.Count > 0 ? string.Join(" | ", teile) : "(leer)";
     }
 
-    /// <summary>Öffnet jedes Menü des Baums der Reihe nach und zeigt es.</summary>
-    private static void ZeigeBaum(nint menue, string name)
+    private static void ZeigeLeiste() => Laufzeit.Zeige("Menueleiste: " + string.Join(" | ", M(_haupt).Eintraege.Select(x => E(x).Titel)));
+
+    /// <summary>Öffnet jedes Untermenü des Baums der Reihe nach und zeigt es; <paramref name="name"/> ist der Pfad davor.</summary>
+    private static void ZeigeUnter(nint menue, string name)
     {
-        Oeffne(menue, name, []);
         foreach (var x in M(menue).Eintraege.ToArray())
-            if (E(x).Unter != 0) ZeigeBaum(E(x).Unter, name + "/" + E(x).Titel);
+            if (E(x).Unter != 0)
+            {
+                Oeffne(E(x).Unter, name + E(x).Titel, []);
+                ZeigeUnter(E(x).Unter, name + E(x).Titel + "/");
+            }
     }
 
     /// <summary><c>menue TITEL/TITEL/...</c>: wählt in der Menüleiste.</summary>
@@ -273,9 +259,8 @@ public static class Menue
     private static void ZeigeMenue(string[] w)
     {
         if (_haupt == 0) { Laufzeit.Zeige("keine Menueleiste"); return; }
-        Laufzeit.Zeige("Menueleiste: " + string.Join(" | ", M(_haupt).Eintraege.Select(x => E(x).Titel)));
-        foreach (var x in M(_haupt).Eintraege.ToArray())
-            if (E(x).Unter != 0) ZeigeBaum(E(x).Unter, E(x).Titel);
+        ZeigeLeiste();
+        ZeigeUnter(_haupt, "");
     }
 
     /// <summary>Klickt das zuletzt erschienene sichtbare Statussymbol: sein Knopf schickt seine Aktion.</summary>
