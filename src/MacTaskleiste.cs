@@ -20,7 +20,6 @@ internal sealed class MacTaskleiste : ITaskleistendienst, IMacMenuequelle, IDisp
     private static readonly nint SelTipp = ObjC.Sel("setToolTip:");
     private static readonly nint SelZiel = ObjC.Sel("setTarget:");
     private static readonly nint SelAktion = ObjC.Sel("setAction:");
-    private static readonly nint SelSichtbar = ObjC.Sel("setVisible:");
     private static readonly nint SelAufklappen = ObjC.Sel("popUpStatusItemMenu:");
     private static readonly nint SelLeere = ObjC.Sel("removeAllItems");
     private static readonly nint SelUmschalter = ObjC.Sel("modifierFlags");
@@ -55,14 +54,8 @@ internal sealed class MacTaskleiste : ITaskleistendienst, IMacMenuequelle, IDisp
             ObjC.V(knopf, SelZiel, _ziel);
             ObjC.V(knopf, SelAktion, MacMenue.SelKlick);
             Auffrischen(_menue);
-            ObjC.VBool(_eintrag, SelSichtbar, 1);
         }
         finally { ObjC.PoolZu(pool); }
-    }
-
-    public void Verberge(TrayIcon symbol)
-    {
-        if (ReferenceEquals(symbol, _symbol)) ObjC.VBool(_eintrag, SelSichtbar, 0);
     }
 
     public void Waehle(int id) => NativesMenue.Finde(_plan, id)?.Waehle();

@@ -20,8 +20,6 @@ public sealed class TrayIcon
     /// <summary>Zeigt das Symbol oder frischt es nach Änderungen auf.</summary>
     public void Zeige() => Dienst?.Zeige(this);
 
-    public void Verberge() => Dienst?.Verberge(this);
-
     /// <summary>Vom Dienst des Hosts gerufen, wenn das Symbol angeklickt wird.</summary>
     public void MeldeKlick() => Klick?.Invoke();
 }

@@ -7,6 +7,4 @@ public interface ITaskleistendienst
 {
     /// <summary>Zeigt das Symbol oder frischt Bild, Tipp und Menü auf.</summary>
     void Zeige(TrayIcon symbol);
-
-    void Verberge(TrayIcon symbol);
 }
