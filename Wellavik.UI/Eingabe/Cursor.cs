@@ -12,13 +12,7 @@ public sealed class Cursor
     public Cursor(CursorArt art) => Art = art;
 
     /// <summary>Ein Zeiger aus einem eigenen Bild.</summary>
-    public Cursor(Bitmap bild, int hotspotX, int hotspotY)
-    {
-        ArgumentNullException.ThrowIfNull(bild);
-        Bild = bild;
-        HotspotX = hotspotX;
-        HotspotY = hotspotY;
-    }
+    public Cursor(Bitmap bild, int hotspotX, int hotspotY) => (Bild, HotspotX, HotspotY) = (bild, hotspotX, hotspotY);
 
     public CursorArt Art { get; }
 

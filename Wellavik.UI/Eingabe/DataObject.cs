@@ -18,9 +18,6 @@ public sealed class DataObject(IEnumerable<string>? dateipfade = null, IEnumerab
     /// <summary>Der Text, oder <c>null</c>.</summary>
     public string? GetText() => text;
 
-    /// <summary>Das HTML, oder <c>null</c>.</summary>
-    public string? GetHtml() => html;
-
     /// <summary>Alle Teile in einer Zeile, etwa <c>Datei /tmp/a.txt, Text "Hallo"</c>.</summary>
     public override string ToString()
     {

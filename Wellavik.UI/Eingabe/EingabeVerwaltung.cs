@@ -17,7 +17,6 @@ public sealed class EingabeVerwaltung(Func<DataObject, DragDropEffects, DragDrop
     /// <summary>Eine Eingabe des Fensters verarbeiten; andere als die des Ziehens werden übergangen.</summary>
     public void Verarbeite(EingabeEreignis e)
     {
-        ArgumentNullException.ThrowIfNull(e);
         switch (e.Art)
         {
             case EingabeArt.Darueber:

@@ -12,14 +12,10 @@ public sealed class Weckdienst : IDisposable
 
     public Weckdienst(Dispatcher? dispatcher, Action wecken)
     {
-        ArgumentNullException.ThrowIfNull(wecken);
         _dispatcher = dispatcher;
         _wecken = wecken;
-        if (_dispatcher is not null) _dispatcher.Eingereiht += _wecken;
+        _dispatcher?.Eingereiht += _wecken;
     }
 
-    public void Dispose()
-    {
-        if (_dispatcher is not null) _dispatcher.Eingereiht -= _wecken;
-    }
+    public void Dispose() => _dispatcher?.Eingereiht -= _wecken;
 }

@@ -13,7 +13,6 @@ public static class Pixelkopie
     public static void Kopiere(PixelFlaeche quelle, PixelRechteck bereich, Span<uint> ziel,
                                int zielBreite, int zielHoehe, bool spiegeln)
     {
-        ArgumentNullException.ThrowIfNull(quelle);
         int links = Math.Max(bereich.X, 0), oben = Math.Max(bereich.Y, 0);
         int rechts = (int)Math.Min((long)bereich.X + bereich.Breite, Math.Min(quelle.Breite, zielBreite));
         int unten = (int)Math.Min((long)bereich.Y + bereich.Hoehe, Math.Min(quelle.Hoehe, zielHoehe));

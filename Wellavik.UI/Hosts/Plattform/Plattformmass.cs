@@ -8,7 +8,7 @@ public static class Plattformmass
     /// Einheiten Zeilenhöhe rund 40 Einheiten. So rollt eine Wischbewegung auf dem Trackpad den
     /// Inhalt etwa so weit, wie der Finger sich bewegt hat.
     /// </summary>
-    public const double EinheitenJeRaste = 40;
+    private const double EinheitenJeRaste = 40;
 
     /// <summary>
     /// Eine Skalierung (Pixel je Einheit), die als Teiler taugt: nicht endliche Werte und solche bis 0
