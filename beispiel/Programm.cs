@@ -8,7 +8,6 @@ using Wellavik.UI.Media;
 using Wellavik.UI.Raster;
 
 var host = new MacHost();
-host.SystemDarstellungGeaendert += d => Melde($"Darstellung dunkel={d.Dunkel} akzent={d.Akzent.R},{d.Akzent.G},{d.Akzent.B} kontrast={d.HoherKontrast} ruhig={d.BewegungGemindert}");
 Anwendung.AdressenGeoeffnet += adressen => Melde("Adressen " + string.Join(" ", adressen));
 
 host.Starte(() =>
@@ -17,6 +16,7 @@ host.Starte(() =>
     var fenster = host.ErzeugeFenster(new FensterOptionen("Beispiel", 320, 200));
     host.SystemDarstellungGeaendert += d =>
     {
+        Melde($"Darstellung dunkel={d.Dunkel} akzent={d.Akzent.R},{d.Akzent.G},{d.Akzent.B} kontrast={d.HoherKontrast} ruhig={d.BewegungGemindert}");
         darstellung = d;
         fenster.FordereBildAn();
     };
