@@ -57,7 +57,7 @@ public class MenueTests
             symbol.Zeige();
         });
         Assert.Equal(["Eins"], lief);
-        Assert.Contains("Statussymbol Bild 36x18 Tipp \"T\" sichtbar", aus);
+        Assert.Contains("Statussymbol Bild 36x18 Tipp \"T\"", aus);
         Assert.EndsWith("Statussymbol weg", aus.TrimEnd());
     }
 

@@ -25,7 +25,6 @@ public sealed class EintragZustand : Objekt
 public sealed class StatusZustand : Objekt
 {
     public nint Knopf, Menue;
-    public bool Sichtbar = true;
 
     protected internal override void Freigeben() { Laufzeit.Lass(Knopf); Laufzeit.Lass(Menue); }
 }
@@ -116,13 +115,6 @@ public static class Menue
 
         var st = Laufzeit.Klasse<StatusZustand>("NSStatusItem", "NSObject");
         st.Gib("button", (s, a) => Laufzeit.Von<StatusZustand>(s).Knopf);
-        st.Tu("setVisible:", (s, a) =>
-        {
-            var z = Laufzeit.Von<StatusZustand>(s);
-            if (z.Sichtbar == ((byte)a.A != 0)) return;
-            z.Sichtbar = !z.Sichtbar;
-            Laufzeit.Zeige(z.Sichtbar ? "Statussymbol erscheint" : "Statussymbol verborgen");
-        });
         // Klappt das Menü auf: wählt den Pfad von status-menue darin, sonst zeigt es das Menü.
         st.Tu("popUpStatusItemMenu:", (s, a) =>
         {
@@ -263,10 +255,10 @@ public static class Menue
         ZeigeUnter(_haupt, "");
     }
 
-    /// <summary>Klickt das zuletzt erschienene sichtbare Statussymbol: sein Knopf schickt seine Aktion.</summary>
+    /// <summary>Klickt das zuletzt erschienene Statussymbol: sein Knopf schickt seine Aktion.</summary>
     private static void Klicke(string[] pfad)
     {
-        var z = Status.Select(Laufzeit.Von<StatusZustand>).LastOrDefault(s => s.Sichtbar);
+        var z = Status.Select(Laufzeit.Von<StatusZustand>).LastOrDefault();
         if (z is null) { Laufzeit.Zeige("kein Statussymbol"); return; }
         _wahl = pfad;
         Laufzeit.Sende(K(z.Knopf).Ziel, K(z.Knopf).Aktion, z.Knopf);
@@ -287,7 +279,7 @@ public static class Menue
         foreach (var z in Status.Select(Laufzeit.Von<StatusZustand>))
         {
             var k = K(z.Knopf);
-            Laufzeit.Zeige($"Statussymbol Bild {Bildmass(k.Bild)} Tipp \"{k.Tipp}\" {(z.Sichtbar ? "sichtbar" : "verborgen")}");
+            Laufzeit.Zeige($"Statussymbol Bild {Bildmass(k.Bild)} Tipp \"{k.Tipp}\"");
             if (z.Menue != 0) Laufzeit.Zeige($"Menue Statusmenue: {Inhalt(z.Menue)}");
         }
     }
