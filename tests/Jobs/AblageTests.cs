@@ -7,7 +7,6 @@ using Xunit;
 namespace Wellavik.UI.Tests.Jobs;
 
 /// <summary>Zwischenablage, Ablegen und Hinausziehen über den echten MacHost auf dem Stand-in.</summary>
-[Collection(Ersatz.Name)]
 public class AblageTests
 {
     private static DataObject Daten() => new(["/tmp/a.txt"], [new Uri("https://x.org/")], "Hallo");

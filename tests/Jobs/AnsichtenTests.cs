@@ -7,7 +7,6 @@ using Xunit;
 namespace Wellavik.UI.Tests.Jobs;
 
 /// <summary>Medien- und Webansicht über MacFenster.Erzeuge auf dem Stand-in; 60 Takte sind eine Sekunde.</summary>
-[Collection(Ersatz.Name)]
 public class AnsichtenTests
 {
     private static readonly string Ordner = Path.GetTempPath();

@@ -8,7 +8,6 @@ using Xunit;
 namespace Wellavik.UI.Tests.Jobs;
 
 /// <summary>Der Barrierebaum eines Fensters, gelesen und bedient vom Bildschirmleser des Stand-ins.</summary>
-[Collection(Ersatz.Name)]
 public class BarriereLeserTests
 {
     private static BarriereKnoten K(int id, int eltern, AutomationRolle rolle, string name, AutomationMuster muster = 0) => new()

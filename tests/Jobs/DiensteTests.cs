@@ -8,7 +8,6 @@ using Xunit;
 namespace Wellavik.UI.Tests.Jobs;
 
 /// <summary>Dateidialoge, Druck und Pipette über den echten MacFenster auf dem Stand-in.</summary>
-[Collection(Ersatz.Name)]
 public class DiensteTests
 {
     private static string Lauf(string bedienung, Action<IHostWindow> start) => Ersatz.Lauf(bedienung, host =>

@@ -7,7 +7,6 @@ using Xunit;
 namespace Wellavik.UI.Tests.Jobs;
 
 /// <summary>Zeiger, Tasten, Eingabemethode und Mauszeiger über den echten MacFenster auf dem Stand-in.</summary>
-[Collection(Ersatz.Name)]
 public class EingabeTests
 {
     /// <summary>Ein Fenster 200x100 oben links bei 100,50; gibt die Eingaben als Zeilen und die Ausgabe zurück.</summary>

@@ -1,14 +1,13 @@
 using Wellavik.UI.Hosts.MacOS;
 using Xunit;
 
+// Die Läufe auf dem Stand-in für macOS teilen sich den Prozess; alle Tests laufen nacheinander.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Wellavik.UI.Tests.Jobs;
 
-/// <summary>Die Läufe auf dem Stand-in für macOS teilen sich den Prozess und laufen nacheinander.</summary>
-[CollectionDefinition(Name, DisableParallelization = true)]
-public sealed class Ersatz
+public static class Ersatz
 {
-    public const string Name = "macOS-Ersatz";
-
     /// <summary>
     /// Startet den echten <see cref="MacHost"/> mit <paramref name="start"/> und der Bedienung; gibt
     /// zurück, was der Stand-in und das Programm ausgegeben haben, sobald das letzte Fenster zu ist.

@@ -12,7 +12,6 @@ using Xunit;
 namespace Wellavik.UI.Tests.Jobs;
 
 /// <summary>Start, Fenster, Zeichnen und Erscheinung über den echten MacHost auf dem Stand-in.</summary>
-[Collection(Ersatz.Name)]
 public class FensterTests
 {
     [Fact]

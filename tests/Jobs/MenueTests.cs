@@ -7,7 +7,6 @@ using Xunit;
 namespace Wellavik.UI.Tests.Jobs;
 
 /// <summary>Menüleiste und Statussymbol über den echten MacHost auf dem Stand-in.</summary>
-[Collection(Ersatz.Name)]
 public class MenueTests
 {
     [Fact]
