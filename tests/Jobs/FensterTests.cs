@@ -17,12 +17,15 @@ public class FensterTests
     [Fact]
     public void StarteLaeuftBisZumLetztenFensterUndFremdeArbeitWecktDieSchleife()
     {
-        var aus = Ersatz.Lauf("warte 30\nadresse file:///tmp/a.txt\n", host =>
+        var aus = Ersatz.Lauf("adresse file:///tmp/a.txt\n", host =>
         {
             var fenster = host.ErzeugeFenster(new FensterOptionen("Start", 200, 100));
             fenster.Zeige();
             var dispatcher = Dispatcher.Aktuell!;
-            new Thread(() => dispatcher.Einreihen(() => fenster.SetzeTitel("von fern"))).Start();
+            // Gewartet wird auf den Faden, nicht auf die Uhr: sein Auftrag weckt die Hauptschlange.
+            var fremd = new Thread(() => dispatcher.Einreihen(() => fenster.SetzeTitel("von fern")));
+            fremd.Start();
+            fremd.Join();
         });
         Assert.Contains("Titel \"von fern\"", aus);
         Assert.Contains("geschlossen", aus);
@@ -93,7 +96,7 @@ public class FensterTests
     public void ErscheinungWirdGelesenUndGemeldet()
     {
         var meldungen = new List<SystemDarstellung>();
-        SystemDarstellung vorher = default, nachher = default;
+        SystemDarstellung vorher = default;
         Ersatz.Lauf("erscheinung dunkel akzent 255 0 0 kontrast ruhig\nwarte 1\nerscheinung hell\n", host =>
         {
             vorher = host.LeseSystemDarstellung();
@@ -101,7 +104,7 @@ public class FensterTests
             host.ErzeugeFenster(new FensterOptionen("E", 50, 50)).Zeige();
         });
         Assert.False(vorher.Dunkel);
-        nachher = meldungen[0];
+        var nachher = meldungen[0];
         Assert.True(nachher.Dunkel && nachher.HoherKontrast && nachher.BewegungGemindert);
         Assert.Equal(Color.FromRgb(255, 0, 0), nachher.Akzent);
         Assert.False(meldungen[^1].Dunkel);
