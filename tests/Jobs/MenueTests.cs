@@ -43,7 +43,7 @@ public class MenueTests
     public void StatussymbolZeigtBildTippUndMenueUndGehtAmEnde()
     {
         var lief = new List<string>();
-        var aus = Ersatz.Lauf("status-menue Eins\nzeige status\n", host =>
+        var aus = Ersatz.Lauf("status-menue Eins\numschalter wahl\nstatus\numschalter\nzeige status\n", host =>
         {
             host.ErzeugeFenster(new FensterOptionen("S", 100, 100)).Zeige();
             var symbol = new TrayIcon
@@ -55,22 +55,9 @@ public class MenueTests
             symbol.Klick += () => lief.Add("Klick");
             symbol.Zeige();
         });
-        Assert.Equal(["Eins"], lief);
+        // Mit der Wahltaste meldet ein Klick das Symbol, statt das Menü aufzuklappen.
+        Assert.Equal(["Eins", "Klick"], lief);
         Assert.Contains("Statussymbol Bild 36x18 Tipp \"T\" sichtbar", aus);
         Assert.EndsWith("Statussymbol weg", aus.TrimEnd());
-    }
-
-    [Fact]
-    public void StatussymbolOhneMenueMeldetDenKlick()
-    {
-        var klicks = 0;
-        Ersatz.Lauf("status\n", host =>
-        {
-            host.ErzeugeFenster(new FensterOptionen("K", 100, 100)).Zeige();
-            var symbol = new TrayIcon();
-            symbol.Klick += () => klicks++;
-            symbol.Zeige();
-        });
-        Assert.Equal(1, klicks);
     }
 }
