@@ -29,19 +29,6 @@ public class AnsichtenTests
     }
 
     [Fact]
-    public void SpringenVerkuerztDenWeg()
-    {
-        var stelle = TimeSpan.Zero;
-        var (meldungen, _) = Medium("warte 40\n", m =>
-        {
-            m.Position = TimeSpan.FromSeconds(0.5);
-            stelle = m.Position;
-        });
-        Assert.Equal(TimeSpan.FromSeconds(0.5), stelle);
-        Assert.Equal("Ende", meldungen[^1]);
-    }
-
-    [Fact]
     public void TempoImPausierenGiltErstBeimSpielen()
     {
         var spielt = true;

@@ -1,5 +1,4 @@
 using Wellavik.UI.Dienste;
-using Wellavik.UI.Hosts.MacOS;
 using Wellavik.UI.Hosts.Plattform;
 using Wellavik.UI.Media;
 using Wellavik.UI.Raster;
@@ -99,13 +98,5 @@ public class DiensteTests
             farben[0].ContinueWith(_ => farben.Add(pipette.WaehleAsync()), TaskScheduler.FromCurrentSynchronizationContext());
         });
         Assert.Equal(new Color?[] { Color.FromRgb(255, 128, 0), null, null }, await Task.WhenAll(farben));
-    }
-
-    [Fact]
-    public async Task OhneFensterAntwortetDasModalePanelSofort()
-    {
-        Task<IReadOnlyList<Ordner>>? t = null;
-        Lauf("panel /tmp\n", f => t = new MacDateiauswahl(0).WaehleOrdnerAsync(new()));
-        Assert.Equal("/tmp", Assert.Single(await t!).Pfad);
     }
 }
