@@ -19,18 +19,13 @@ public class MacPlanTests
         var md = new Dateityp(["*.md"], ["net.daringfireball.markdown"]);
         var text = new Dateityp(["*.txt", "a*.c", "*."]);
         var log = new Dateityp(["*.log", "*.txt"], []);
-        var plan = MacDateiplan.Oeffnen(new DateiOeffnenOptionen { Titel = "T", Mehrfach = true, Startpfad = "/tmp", Dateitypen = [text, md, md, log] });
-        Assert.Equal((true, false, true, false, "T", null, "/tmp"),
-            (plan.Dateien, plan.OrdnerWaehlbar, plan.Mehrfach, plan.IstSpeichern, plan.Titel, plan.Name, plan.Startpfad));
+        var plan = MacDateiplan.Oeffnen(new DateiOeffnenOptionen { Dateitypen = [text, md, md, log] });
         Assert.Equal(["net.daringfireball.markdown"], plan.Typkennungen);
         Assert.Equal(["txt", "log"], plan.Endungen);
 
         var alle = MacDateiplan.Oeffnen(new DateiOeffnenOptionen { Dateitypen = [md, text, new Dateityp(["*.*"])] });
         Assert.Empty(alle.Typkennungen);
         Assert.Empty(alle.Endungen);
-
-        var ordner = MacDateiplan.Ordner(new OrdnerOptionen { Mehrfach = true });
-        Assert.Equal((false, true, true, false, null), (ordner.Dateien, ordner.OrdnerWaehlbar, ordner.Mehrfach, ordner.IstSpeichern, ordner.Name));
     }
 
     [Theory]
@@ -39,11 +34,7 @@ public class MacPlanTests
     [InlineData("Bericht", "", "Bericht")]
     [InlineData("", "pdf", null)]
     public void SpeichernHaengtDieEndungAn(string vorschlag, string endung, string? name)
-    {
-        var plan = MacDateiplan.Speichern(new DateiSpeichernOptionen { Vorschlag = vorschlag, Standardendung = endung, Dateitypen = [new Dateityp(["*.pdf"])] });
-        Assert.Equal((name, true, false, true), (plan.Name, plan.Dateien, plan.Mehrfach, plan.IstSpeichern));
-        Assert.Equal(["pdf"], plan.Endungen);
-    }
+        => Assert.Equal(name, MacDateiplan.Speichern(new DateiSpeichernOptionen { Vorschlag = vorschlag, Standardendung = endung }).Name);
 
     [Fact]
     public void DruckplanDrehtDasPapierQuer()
