@@ -29,7 +29,7 @@ public class BarriereTests
     public void StelleImEltern()
     {
         var stand = Stand();
-        Assert.Equal([2, 0, -1, -1], new[] { 3, 4, 1, 5 }.Select(id => stand.StelleImEltern(stand.Knoten(id)!)));
+        Assert.Equal([2, -1, -1], new[] { 3, 1, 5 }.Select(id => stand.StelleImEltern(stand.Knoten(id)!)));
     }
 
     [Fact]

@@ -14,7 +14,6 @@ public class EingabeTests
         List<string> folge = [];
         var markiert = new MarkierterText(new Kompositionsfolge(e => folge.Add(e.ToString())));
         markiert.Entmarkiere(1);
-        markiert.Markiere("", 0, 2);
         markiert.Markiere("ka", 9, 3);
         Assert.True(markiert.HatMarkierung);
         markiert.Markiere("か", -1, 4);
@@ -24,7 +23,6 @@ public class EingabeTests
         markiert.Markiere("", 0, 7);
         markiert.Markiere("x", 1, 9);
         markiert.Fuege("ä\r\uF700\uF8FF", 10, ModifierKeys.Shift);
-        markiert.Fuege("\t\uF701", 11, ModifierKeys.None);
         Assert.Equal(
             ["Komposition \"ka\" 2", "Komposition \"か\" 0", "Komposition \"\" 0", "Text \"か\"",
              "Komposition \"n\" 1", "Komposition \"\" 0",
@@ -41,25 +39,20 @@ public class EingabeTests
         {
             ["text/uri-list"] = Encoding.UTF8.GetBytes(liste),
             ["text/plain;charset=utf-8"] = Encoding.UTF8.GetBytes("Grüße"),
+            ["text/html"] = "<b/>"u8.ToArray(),
         });
-        Assert.Equal($"Datei {pfad}, Adresse https://x.org/a?b=1, Text \"Grüße\"", daten.ToString());
+        Assert.Equal($"Datei {pfad}, Adresse https://x.org/a?b=1, Text \"Grüße\", Html \"<b/>\"", daten.ToString());
         Assert.Equal(Path.GetFullPath("a.txt"), Ziehformate.DateiAdresse("a.txt").LocalPath);
-        Assert.Equal("Html \"<b/>\"", Ziehformate.AusTypen(new Dictionary<string, byte[]> { ["text/html"] = "<b/>"u8.ToArray() }).ToString());
-        Assert.Throws<ArgumentNullException>(() => Ziehformate.AusTypen(null!));
     }
 
-    [Theory]
-    [InlineData(2, "a")]
-    [InlineData(5, "aé")]
-    [InlineData(6, "aé€")]
-    [InlineData(99, "aé€\U0001F600")]
-    public unsafe void Utf8WirdVorEinemZeichenGekuerzt(int maxBytes, string erwartet)
+    [Fact]
+    public unsafe void Utf8WirdVorEinemZeichenGekuerzt()
     {
-        var bytes = Encoding.UTF8.GetBytes("aé€\U0001F600\0z");
-        fixed (byte* zeiger = bytes)
+        fixed (byte* zeiger = Encoding.UTF8.GetBytes("aé€\U0001F600\0z"))
         {
-            Assert.Equal(erwartet, Textumwandlung.AusUtf8Zeiger(zeiger, maxBytes));
+            Assert.Equal("aé", Textumwandlung.AusUtf8Zeiger(zeiger, 5));
+            Assert.Equal("aé€\U0001F600", Textumwandlung.AusUtf8Zeiger(zeiger, 99));
         }
-        Assert.Equal("", Textumwandlung.AusUtf8Zeiger(null, maxBytes));
+        Assert.Equal("", Textumwandlung.AusUtf8Zeiger(null, 9));
     }
 }

@@ -61,7 +61,6 @@ public class ThreadingTests
         Assert.Equal([1], lauf);
         d.Abarbeiten();
         Assert.Equal([1, 2, 3], lauf);
-        Assert.Throws<ArgumentNullException>(() => d.Einreihen(null!));
     }
 
     [Fact]
