@@ -12,27 +12,24 @@ public class ThreadingTests
     {
         var vorher = SynchronizationContext.Current;
         var eigener = Environment.CurrentManagedThreadId;
-        using var geweckt = new SemaphoreSlim(0);
-        int wecker = 0, weiter = 0;
+        int geweckt = 0, wecker = 0, weiter = 0;
         var d = Dispatcher.Erzeuge();
         var quelle = new TaskCompletionSource();
-        using (new Weckdienst(d, () => { wecker = Environment.CurrentManagedThreadId; geweckt.Release(); }))
+        using (new Weckdienst(d, () => { wecker = Environment.CurrentManagedThreadId; geweckt++; }))
         {
             var lauf = Lauf();
-            Task.Run(quelle.SetResult);
-            Assert.True(geweckt.Wait(5000));
+            Fremd(quelle.SetResult);
+            Assert.Equal(1, geweckt);
             Assert.NotEqual(eigener, wecker);
             Assert.Equal(0, weiter);
             d.Abarbeiten();
             Assert.True(lauf.IsCompleted);
             Assert.Equal(eigener, weiter);
             d.Einreihen(() => { });
-            Assert.Equal(0, geweckt.CurrentCount);
+            Assert.Equal(1, geweckt);
         }
-        var fremd = new Thread(() => d.Einreihen(() => { }));
-        fremd.Start();
-        fremd.Join();
-        Assert.Equal(0, geweckt.CurrentCount);
+        Fremd(() => d.Einreihen(() => { }));
+        Assert.Equal(1, geweckt);
 
         var innen = Dispatcher.Erzeuge();
         d.Dispose();
@@ -79,12 +76,18 @@ public class ThreadingTests
         Assert.Contains(nameof(AusnahmefalleMerktUndWirftSpaeter), geworfen.StackTrace);
         Ausnahmefalle.WirfAusstehende();
 
-        var fremd = new Thread(() => Ausnahmefalle.Merke(erste));
-        fremd.Start();
-        fremd.Join();
+        Fremd(() => Ausnahmefalle.Merke(erste));
         var zweite = new TimeoutException();
         Ausnahmefalle.Merke(zweite);
         Assert.Equal([erste, zweite], Assert.Throws<AggregateException>(Ausnahmefalle.WirfAusstehende).InnerExceptions);
         Ausnahmefalle.WirfAusstehende();
+    }
+
+    /// <summary>Lässt <paramref name="arbeit"/> auf einem anderen Faden laufen und wartet auf sein Ende, nicht auf die Uhr.</summary>
+    private static void Fremd(ThreadStart arbeit)
+    {
+        var faden = new Thread(arbeit);
+        faden.Start();
+        faden.Join();
     }
 }
