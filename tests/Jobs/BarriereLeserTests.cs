@@ -29,18 +29,18 @@ public class BarriereLeserTests
         K(8, 6, AutomationRolle.Zeile, "a.txt") with { PositionImSatz = 1 },
     ]);
 
-    private static string Lauf(string bedienung, Func<Barrierebaum> baum)
+    private static string Lauf(string bedienung, Func<MacFenster, Barrierebaum> baum)
         => Ersatz.Lauf(bedienung, host =>
         {
-            var fenster = host.ErzeugeFenster(new FensterOptionen("Barriere", 200, 100));
-            ((IHostBarriere)fenster).SetzeBarriere(baum());
+            var fenster = (MacFenster)host.ErzeugeFenster(new FensterOptionen("Barriere", 200, 100));
+            fenster.SetzeBarriere(baum(fenster));
             fenster.Zeige();
         });
 
     [Fact]
     public void VorlesenZeigtDenBaumOhneKennworttext()
     {
-        var aus = Lauf("vorlesen\n", () => new Barrierebaum(Dialog, (_, _, _, _, _) => false));
+        var aus = Lauf("vorlesen\n", _ => new Barrierebaum(Dialog, (_, _, _, _, _) => false));
         Assert.Contains("Unterrolle AXDialog", aus);
         Assert.Contains("Barriere-Mitteilung AXLayoutChanged an Ansicht", aus);
         Assert.Contains("AXGroup, 5 Kinder", aus);
@@ -57,7 +57,7 @@ public class BarriereLeserTests
     {
         var aktionen = new List<string>();
         Barrierebaum? baum = null;
-        var aus = Lauf("vorlesen\nvorlesen-druecke Senden\nvorlesen-wert Name Bert B\nvorlesen-wert Stufe 7\n", () => baum = new(Dialog,
+        var aus = Lauf("vorlesen\nvorlesen-druecke Senden\nvorlesen-wert Name Bert B\nvorlesen-wert Stufe 7\n", _ => baum = new(Dialog,
             (id, aktion, zahl, _, text) =>
             {
                 aktionen.Add($"{id} {aktion} {zahl} {text}");
@@ -77,24 +77,17 @@ public class BarriereLeserTests
         var weg = false;
         var elementNochDa = true;
         Barrierebaum? baum = null;
-        MacFenster? fenster = null;
-        var aus = Ersatz.Lauf("vorlesen\nvorlesen-druecke Weg\nvorlesen\n", host =>
-        {
-            fenster = (MacFenster)host.ErzeugeFenster(new FensterOptionen("Barriere", 200, 100));
-            baum = new(() => new(weg
-                ? [K(1, 0, AutomationRolle.Gruppe, "Wurzel") with { Kinder = [3] }, K(3, 1, AutomationRolle.Text, "Bleibt")]
-                : [K(1, 0, AutomationRolle.Dialog, "Wurzel") with { Kinder = [2, 3] },
-                   K(2, 1, AutomationRolle.Schaltflaeche, "Weg", AutomationMuster.Aufrufen), K(3, 1, AutomationRolle.Text, "Bleibt")]),
-                (id, _, _, _, _) =>
-                {
-                    weg = true;
-                    baum!.Melde(new(BarriereEreignisArt.Verworfen, id), new(BarriereEreignisArt.BaumGeaendert, 1));
-                    elementNochDa = fenster.BarriereElemente.ContainsKey(id);
-                    return true;
-                });
-            fenster.SetzeBarriere(baum);
-            fenster.Zeige();
-        });
+        var aus = Lauf("vorlesen\nvorlesen-druecke Weg\nvorlesen\n", fenster => baum = new(() => new(weg
+            ? [K(1, 0, AutomationRolle.Gruppe, "Wurzel") with { Kinder = [3] }, K(3, 1, AutomationRolle.Text, "Bleibt")]
+            : [K(1, 0, AutomationRolle.Dialog, "Wurzel") with { Kinder = [2, 3] },
+               K(2, 1, AutomationRolle.Schaltflaeche, "Weg", AutomationMuster.Aufrufen), K(3, 1, AutomationRolle.Text, "Bleibt")]),
+            (id, _, _, _, _) =>
+            {
+                weg = true;
+                baum!.Melde(new(BarriereEreignisArt.Verworfen, id), new(BarriereEreignisArt.BaumGeaendert, 1));
+                elementNochDa = fenster.BarriereElemente.ContainsKey(id);
+                return true;
+            }));
         Assert.Contains("Unterrolle AXStandardWindow", aus);
         Assert.Contains("nicht modal", aus);
         Assert.Contains("Barriere-Mitteilung AXUIElementDestroyed an AXUnknown", aus);
