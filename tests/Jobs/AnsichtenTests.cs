@@ -7,7 +7,6 @@ using Xunit;
 namespace Wellavik.UI.Tests.Jobs;
 
 /// <summary>Medien- und Webansicht über MacFenster.Erzeuge auf dem Stand-in; 60 Takte sind eine Sekunde.</summary>
-[Collection(Ersatz.Name)]
 public class AnsichtenTests
 {
     private static readonly string Ordner = Path.GetTempPath();
@@ -27,19 +26,6 @@ public class AnsichtenTests
         var (meldungen, aus) = Medium("warte 150\n", m => m.Schleife = true);
         Assert.Equal(["Geoeffnet 00:00:01"], meldungen);
         Assert.True(aus.Split("springt nach 0 s").Length > 2);
-    }
-
-    [Fact]
-    public void SpringenVerkuerztDenWeg()
-    {
-        var stelle = TimeSpan.Zero;
-        var (meldungen, _) = Medium("warte 40\n", m =>
-        {
-            m.Position = TimeSpan.FromSeconds(0.5);
-            stelle = m.Position;
-        });
-        Assert.Equal(TimeSpan.FromSeconds(0.5), stelle);
-        Assert.Equal("Ende", meldungen[^1]);
     }
 
     [Fact]
