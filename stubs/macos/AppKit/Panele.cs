@@ -49,9 +49,9 @@ public static class Panele
     };
     private static readonly HashSet<string> Kennungen = [.. Endungen.Values, "public.text", "public.image", "public.data", "public.item"];
 
-    /// <summary>Das gezeigte Panel und sein kopierter Beendigungsblock (0 bei runModal).</summary>
+    /// <summary>Das gezeigte Panel und sein kopierter Beendigungsblock.</summary>
     private static Panelzustand? _panel;
-    private static nint _block, _antwort, _pipette;
+    private static nint _block, _pipette;
     /// <summary>Der Druckdialog, der gerade zeigt, und die Antwort darauf (Ziel null: abgebrochen).</summary>
     private static Druckvorgang? _druck;
     private static string? _ziel;
@@ -72,15 +72,6 @@ public static class Panele
         {
             Zeige(P(s), $" als Sheet an Fenster {Fenster.Von(a.A).Nummer}");
             (_panel, _block) = (P(s), Laufzeit.BlockKopie(a.B));
-        });
-        // Modal: die Bedienung antwortet gleich hier; ohne Antwort gilt das Panel als abgebrochen.
-        p.Gib("runModal", (s, a) =>
-        {
-            Zeige(P(s), " modal");
-            _panel = P(s);
-            Bedienung.Modal(() => _panel == null);
-            if (_panel != null) Beende(0);
-            return _antwort;
         });
         p.Tu("cancel:", (s, a) =>
         {
@@ -194,8 +185,7 @@ public static class Panele
     {
         Laufzeit.Zeige(antwort == 1 ? "Panel gewaehlt " + string.Join(' ', _panel!.Pfade) : "Panel abgebrochen");
         var block = _block;
-        (_panel, _block, _antwort) = (null, 0, antwort);
-        if (block == 0) return;
+        (_panel, _block) = (null, 0);
         Laufzeit.RufeBlock(block, antwort);
         Laufzeit.BlockFrei(block);
     }
