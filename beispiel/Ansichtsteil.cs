@@ -30,6 +30,7 @@ internal static class Ansichtsteil
             _medium.Geoeffnet += () => Program.Melde($"Medium geoeffnet, Dauer {_medium.Dauer?.TotalSeconds:0.##} s");
             _medium.Ende += () => Program.Melde("Medium Ende");
             _medium.Fehler += grund => Program.Melde("Medium Fehler: " + grund);
+            _medium.Fuellung = Medienfuellung.Fuellen;
             // Rechts unten, zum Teil außerhalb des Fensters: nur der sichtbare Teil wird gezeigt.
             Lege(_medium, new Rect(250, 200, 200, 150), fenster.Groesse);
             fenster.FordereBildAn();

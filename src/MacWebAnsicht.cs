@@ -14,6 +14,8 @@ internal sealed class MacWebAnsicht : MacSystemansicht, IWebAnsicht
     private static readonly nint SelInitMit = ObjC.Sel("initWithFrame:configuration:");
     private static readonly nint SelDelegat = ObjC.Sel("setNavigationDelegate:");
     private static readonly nint SelLade = ObjC.Sel("loadRequest:");
+    private static readonly nint SelLadeDatei = ObjC.Sel("loadFileURL:allowingReadAccessToURL:");
+    private static readonly nint SelDateiAdresse = ObjC.Sel("fileURLWithPath:");
     private static readonly nint SelAnfrage = ObjC.Sel("requestWithURL:");
     private static readonly nint SelUrlWithString = ObjC.Sel("URLWithString:");
     private static readonly nint SelHalt = ObjC.Sel("stopLoading");
@@ -61,7 +63,12 @@ internal sealed class MacWebAnsicht : MacSystemansicht, IWebAnsicht
     {
         ArgumentNullException.ThrowIfNull(adresse);
         var url = ObjC.Id(ObjC.Klasse("NSURL"), SelUrlWithString, ObjC.Text(adresse.AbsoluteUri));
-        ObjC.Id(Ansicht, SelLade, ObjC.Id(ObjC.Klasse("NSURLRequest"), SelAnfrage, url));
+        // The page runs in a sandboxed process that may read a local file only with access granted
+        // here, to the file's folder; loadRequest: grants none.
+        if (adresse.IsFile)
+            ObjC.Id(Ansicht, SelLadeDatei, url, ObjC.Id(ObjC.Klasse("NSURL"), SelDateiAdresse, ObjC.Text(Path.GetDirectoryName(adresse.LocalPath)!)));
+        else
+            ObjC.Id(Ansicht, SelLade, ObjC.Id(ObjC.Klasse("NSURLRequest"), SelAnfrage, url));
     }
 
     protected override void Freigeben()

@@ -15,9 +15,10 @@ public class AnsichtenTests
     [Fact]
     public void MediumSpieltBisZumEndeUndMeldetEsEinmal()
     {
-        var (meldungen, aus) = Medium("warte 70\n", _ => { });
+        var (meldungen, aus) = Medium("warte 70\n", m => m.Fuellung = Medienfuellung.Fuellen);
         Assert.Equal(["Geoeffnet 00:00:01", "Ende"], meldungen);
         Assert.Contains("oeffnet, 1 s", aus);
+        Assert.Contains("AVPlayerView verborgen, Fuellung AVLayerVideoGravityResizeAspectFill", aus);
     }
 
     [Fact]

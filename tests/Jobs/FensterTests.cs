@@ -1,6 +1,7 @@
 using System.Buffers.Binary;
 using System.IO.Compression;
 using Wellavik.UI.Controls;
+using Wellavik.UI.Eingabe;
 using Wellavik.UI.Hosts.MacOS;
 using Wellavik.UI.Hosts.Plattform;
 using Wellavik.UI.Media;
@@ -36,8 +37,10 @@ public class FensterTests
     {
         var arten = new List<FensterAenderungsArt>();
         IHostWindow? fenster = null;
-        var anfragen = 0;
-        Ersatz.Lauf("schliessen\nminimieren\nwiederherstellen\nschliessen\n", host =>
+        var (anfragen, klicks) = (0, 0);
+        // Das Kind liegt über dem Besitzer und ist gesperrt; seine Größe löst es und gibt es frei, sein Klick aktiviert den Besitzer.
+        var aus = Ersatz.Lauf("zeige fenster\nklick 10 10\ngroesse 120 120\nzeige fenster\nklick 10 10\n"
+            + "schliessen\nminimieren\nwiederherstellen\nschliessen\n", host =>
         {
             fenster = host.ErzeugeFenster(new FensterOptionen("A", 300, 200));
             fenster.Geaendert += a => arten.Add(a.Art);
@@ -57,9 +60,30 @@ public class FensterTests
             kind.SetzeBesitzer(fenster);
             kind.Zeige();
             kind.Sperre(true);
-            kind.Dispose();
-            fenster.Aktiviere();
+            kind.Geaendert += a =>
+            {
+                if (a.Art != FensterAenderungsArt.GroesseGeaendert) return;
+                kind.SetzeBesitzer(null);
+                kind.Sperre(false);
+            };
+            kind.Eingabe += e =>
+            {
+                if (e.Art != EingabeArt.Abwaerts) return;
+                klicks++;
+                fenster.Aktiviere();
+                kind.Dispose();
+            };
         });
+        // Die Nummern der Fenster zählt der Stand-in über alle Tests des Prozesses.
+        var zeilen = aus.Split('\n');
+        string Nummer(string titel) => zeilen.First(z => z.Contains($"zeigt \"{titel}\"")).Split(' ')[2];
+        var (a, b) = (Nummer("A"), Nummer("B"));
+        var kindZeilen = zeilen.Where(z => z.StartsWith($"macos: Fenster {b} \"B\"")).ToList();
+        Assert.EndsWith($"ueber Fenster {a}", kindZeilen[0]);
+        Assert.DoesNotContain("ueber", kindZeilen[1]);
+        Assert.Equal(1, klicks);
+        var nachKlick = aus[aus.IndexOf(kindZeilen[1])..];
+        Assert.InRange(nachKlick.IndexOf($"Fenster {a} vorne"), 0, nachKlick.IndexOf($"Fenster {b} geschlossen"));
         Assert.Equal(2, anfragen);
         Assert.Equal(WindowState.Normal, fenster!.Zustand);
         Assert.Equal(FensterAenderungsArt.Maximiert, arten.First(a => a != FensterAenderungsArt.FensterGekommen));

@@ -299,6 +299,7 @@ public static class Fenster
     {
         if (Alle.Count == 0) Laufzeit.Zeige("keine Fenster");
         foreach (var f in Alle)
-            Zeile(f, $"\"{f.Titel}\" {Groesse(f)} bei {Lage(f)} {Zustand(f)}{(f == _vorne ? " vorne" : "")}");
+            Zeile(f, $"\"{f.Titel}\" {Groesse(f)} bei {Lage(f)} {Zustand(f)}{(f == _vorne ? " vorne" : "")}"
+                + (f.Eltern != 0 ? $" ueber Fenster {Von(f.Eltern).Nummer}" : ""));
     }
 }

@@ -17,10 +17,11 @@ public class Systemansicht : AnsichtZustand
     }
 }
 
-/// <summary>AVPlayerView; hält seinen Spieler.</summary>
+/// <summary>AVPlayerView; hält seinen Spieler und zeigt seine Füllung (videoGravity).</summary>
 public sealed class Spielansicht : Systemansicht
 {
     public nint Spieler;
+    public string Fuellung = "AVLayerVideoGravityResizeAspect";
 
     protected internal override void Freigeben()
     {
@@ -82,7 +83,11 @@ public static class Medien
         v.Tu("setFrame:", SetzeRahmen);
         v.Tu("setPlayer:", (s, a) => AppKit.Halte(ref Laufzeit.Von<Spielansicht>(s).Spieler, a.A));
         v.Tu("setControlsStyle:", (s, a) => { });
-        v.Tu("setVideoGravity:", (s, a) => { });
+        v.Tu("setVideoGravity:", (s, a) =>
+        {
+            Laufzeit.Von<Spielansicht>(s).Fuellung = Laufzeit.LiesText(a.A)!;
+            ZeigeLage(s);
+        });
 
         var p = Laufzeit.Klasse<Spieler>("AVPlayer", "NSObject");
         p.Gib("currentItem", (s, a) => S(s).Posten);
@@ -122,7 +127,8 @@ public static class Medien
         w.Gib("initWithFrame:configuration:", (s, a) => { W(s).Rahmen = a.Rechteck; return s; });
         w.Tu("setFrame:", SetzeRahmen);
         w.Tu("setNavigationDelegate:", (s, a) => W(s).Delegat = a.A);
-        w.Gib("loadRequest:", (s, a) => Lade(s, Laufzeit.Von<Url>(Laufzeit.Von<Anfrage>(a.A).Url)));
+        w.Gib("loadRequest:", (s, a) => Lade(s, Laufzeit.Von<Url>(Laufzeit.Von<Anfrage>(a.A).Url), false));
+        w.Gib("loadFileURL:allowingReadAccessToURL:", (s, a) => Lade(s, Laufzeit.Von<Url>(a.A), true));
         w.Tu("stopLoading", (s, a) =>
         {
             Laufzeit.Sende(W(s).Zeitgeber, "invalidate");
@@ -191,13 +197,17 @@ public static class Medien
 
     // ---- Web --------------------------------------------------------------------
 
-    /// <summary>Liest eine file:-Adresse; der Delegat erfährt das Ergebnis erst im nächsten Takt.</summary>
-    private static nint Lade(nint s, Url url)
+    /// <summary>
+    /// Liest eine file:-Adresse, wenn der Lesezugriff gewährt ist (nur loadFileURL:allowingReadAccessToURL:);
+    /// der Delegat erfährt das Ergebnis erst im nächsten Takt.
+    /// </summary>
+    private static nint Lade(nint s, Url url, bool zugriff)
     {
         Laufzeit.Sende(s, "stopLoading");
         var w = W(s);
         w.Seite = url.Wert;
         w.Grund = !url.Wert.StartsWith("file:") ? "Kein Netz: nur file:-Adressen lassen sich laden."
+            : !zugriff ? $"Kein Lesezugriff auf {url.Pfad}: loadRequest: gewaehrt keinen."
             : !File.Exists(url.Pfad) ? $"Die Datei {url.Pfad} gibt es nicht." : null;
         if (w.Grund == null) w.Bytes = File.ReadAllBytes(url.Pfad).Length;
         // Ein NSTimer auf den nächsten Takt; er hält die Ansicht, bis er feuert.
@@ -229,8 +239,8 @@ public static class Medien
 
     /// <summary>
     /// Zeigt, wo die Ansicht im Inhalt ihres Fensters liegt (oben links 0,0) und welcher Teil davon
-    /// sichtbar ist (geschnitten mit jeder Oberansicht, deren Schicht zuschneidet), oder dass sie verborgen ist.
-    /// Andere Ansichten übergeht es.
+    /// sichtbar ist (geschnitten mit jeder Oberansicht, deren Schicht zuschneidet), oder dass sie verborgen ist;
+    /// ein Spieler dazu seine Füllung. Andere Ansichten übergeht es.
     /// </summary>
     internal static void ZeigeLage(nint ansicht)
     {
@@ -245,7 +255,8 @@ public static class Medien
             verborgen |= v.Versteckt;
             if (v.Schicht != 0 && Laufzeit.Von<SchichtZustand>(v.Schicht).Schneidet) sichtbar = Schnitt(sichtbar, Ansicht.ImFenster(o));
         }
-        var text = verborgen ? "verborgen" : $"bei {Fenster.Text(z.Ort, ganz)}, sichtbar {Fenster.Text(z.Ort, sichtbar)}";
+        var text = (verborgen ? "verborgen" : $"bei {Fenster.Text(z.Ort, ganz)}, sichtbar {Fenster.Text(z.Ort, sichtbar)}")
+            + (z is Spielansicht p ? ", Fuellung " + p.Fuellung : "");
         if (text == z.Gezeigt) return;
         z.Gezeigt = text;
         Fenster.Zeile(z.Ort, $"{z.Klasse.Name} {text}");
