@@ -318,7 +318,8 @@ public sealed partial class MacFenster
     /// <summary>
     /// Daten aus dem Fenster hinausziehen: je Datei, Adresse und Text ein
     /// <c>NSDraggingItem</c>, dann <c>beginDraggingSessionWithItems:event:source:</c>.
-    /// Die Aufgabe endet mit der Wirkung, die das Ziel gewählt hat.
+    /// Die Aufgabe endet mit der Wirkung, die das Ziel gewählt hat; ohne ein Element beginnt
+    /// kein Ziehen, und sie endet gleich mit None.
     /// </summary>
     public Task<DragDropEffects> ZieheHinausAsync(DataObject daten, DragDropEffects erlaubt)
     {
@@ -328,8 +329,10 @@ public sealed partial class MacFenster
         try
         {
             var eintraege = ObjC.Id(ObjC.Klasse("NSMutableArray"), SelLeer);
+            var anzahl = 0;
             void Fuege(string typ, string wert)
             {
+                anzahl++;
                 var schreiber = ObjC.Id(ObjC.Id(ObjC.Klasse("NSPasteboardItem"), SelZiehAlloc), SelZiehInit);
                 ObjC.V(schreiber, SelSetzeText, ObjC.Text(wert), ObjC.Text(typ));
                 var element = ObjC.Id(ObjC.Id(ObjC.Klasse("NSDraggingItem"), SelZiehAlloc), SelMitSchreiber, schreiber);
@@ -343,6 +346,8 @@ public sealed partial class MacFenster
             foreach (var adresse in daten.GetAdressen())
                 Fuege("public.url", adresse.AbsoluteUri);
             if (daten.GetText() is { } text) Fuege("public.utf8-plain-text", text);
+            // AppKit starts no session without items, so such a drag would never end.
+            if (anzahl == 0) return Task.FromResult(DragDropEffects.None);
             var ereignis = ObjC.Id(ObjC.Id(AppKitKlassen.NSApplication, SelGeteilt), SelEreignis);
             var quelle = new TaskCompletionSource<DragDropEffects>(TaskCreationOptions.RunContinuationsAsynchronously);
             _hinaus = (daten, erlaubt & (DragDropEffects.Copy | DragDropEffects.Move | DragDropEffects.Link), quelle);

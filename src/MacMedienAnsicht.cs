@@ -148,13 +148,14 @@ internal sealed partial class MacMedienAnsicht : MacSystemansicht, IMedienAnsich
     {
         ArgumentNullException.ThrowIfNull(quelle);
         var adresse = ObjC.Id(ObjC.Klasse("NSURL"), SelUrlWithString, ObjC.Text(quelle.AbsoluteUri));
-        // These flags are reset before the address check, so a failed open leaves no state from
-        // the previous medium.
+        // These flags are reset before the address check, and a failed open also drops the item, so
+        // it leaves no state from the previous medium.
         _geoeffnet = false;
         _offen = true;
         _ende = false;
         if (adresse == 0)
         {
+            ObjC.V(_spieler, SelReplace, 0);
             Fehler?.Invoke("Ungültige Adresse.");
             return;
         }

@@ -52,14 +52,17 @@ public class AblageTests
     [Fact]
     public async Task HinausziehenEndetMitDerWirkungDesZielsSoweitErlaubtUndLaesstDieTasteLos()
     {
-        Task<DragDropEffects>? ziehen = null;
+        Task<DragDropEffects>? ziehen = null, leer = null;
         var ereignisse = new List<EingabeArt>();
         var aus = Ersatz.Lauf("hinaus verweisen\n", host =>
         {
             var fenster = host.ErzeugeFenster(new FensterOptionen("A", 100, 100));
             fenster.Eingabe += e => ereignisse.Add(e.Art);
+            // Nur HTML gibt kein Element: das endet sofort, und ein weiteres Ziehen bleibt möglich.
+            leer = ((IHostZiehen)fenster).ZieheHinausAsync(new DataObject(html: "<i/>"), DragDropEffects.Copy);
             ziehen = ((IHostZiehen)fenster).ZieheHinausAsync(Daten(), DragDropEffects.Copy | DragDropEffects.Move);
         });
+        Assert.Equal(DragDropEffects.None, await leer!.WaitAsync(TimeSpan.FromSeconds(5)));
         Assert.Contains("Ziehen beginnt: public.file-url \"file:///tmp/a.txt\", public.url \"https://x.org/\", public.utf8-plain-text \"Hallo\"", aus);
         Assert.Equal(DragDropEffects.None, await ziehen!);
         Assert.Equal([EingabeArt.Aufwaerts], ereignisse);

@@ -91,8 +91,14 @@ public static class Ablage
         i.Gib("draggingSource", (s, a) => Von(s).Quelle);
 
         // Kehrt sofort zurück; die Bedienung beendet das Ziehen (hinaus, ablegen ohne Typen).
+        // Ohne Elemente beginnt kein Ziehen, und die Quelle erfährt kein Ende.
         Laufzeit.Finde("NSView")!.Gib("beginDraggingSessionWithItems:event:source:", (s, a) =>
         {
+            if (Laufzeit.Eintraege(a.A).Count == 0)
+            {
+                Laufzeit.Zeige("Ziehen ohne Elemente abgelehnt");
+                return 0;
+            }
             var z = Laufzeit.Neu<Ziehobjekt>("NSDraggingSession");
             (z.Quelle, z.Ablage) = (Laufzeit.Behalte(a.C), Laufzeit.Neu("NSPasteboard"));
             foreach (var element in Laufzeit.Eintraege(a.A))
