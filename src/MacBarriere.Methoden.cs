@@ -79,7 +79,7 @@ internal static partial class MacBarriere
         try
         {
             fenster.SetzeFensterrolle(stand.Wurzel);
-            var liste = new List<(int Wurzel, string Name, string? Text, int Hoeflichkeit)>();
+            var liste = new List<(int Id, string Name, string? Text, int Hoeflichkeit)>();
             foreach (var e in ereignisse)
                 MacBarriereUebersetzung.Mitteilungen(stand, e, liste);
             var werte = stackalloc nint[2];

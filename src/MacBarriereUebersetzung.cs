@@ -209,7 +209,7 @@ internal static class MacBarriereUebersetzung
     /// <summary>
     /// Die AppKit-Mitteilungen, die ein Ereignis des Barrierebaums nach sich zieht.
     /// </summary>
-    public static void Mitteilungen(BarriereStand stand, BarriereEreignis e, List<(int Wurzel, string Name, string? Text, int Hoeflichkeit)> ziel)
+    public static void Mitteilungen(BarriereStand stand, BarriereEreignis e, List<(int Id, string Name, string? Text, int Hoeflichkeit)> ziel)
     {
         switch (e.Art)
         {

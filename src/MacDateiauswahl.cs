@@ -88,7 +88,7 @@ internal sealed partial class MacDateiauswahl(nint fenster) : IDateiauswahl
         var ergebnis = new TaskCompletionSource<List<string>>(TaskCreationOptions.RunContinuationsAsynchronously);
         // The pool drains objects autoreleased while the panel is set up; the panel itself
         // survives because it was retained.
-        var rahmen = ObjC.PoolAuf();
+        var pool = ObjC.PoolAuf();
         nint panel;
         try
         {
@@ -149,7 +149,7 @@ internal sealed partial class MacDateiauswahl(nint fenster) : IDateiauswahl
         }
         finally
         {
-            ObjC.PoolZu(rahmen);
+            ObjC.PoolZu(pool);
         }
         return ergebnis.Task;
     }

@@ -56,7 +56,7 @@ internal static partial class MacDruck
         }
 
         MacDruckeinstellung plan = MacDruckplan.Plane(auftrag.Einrichtung);
-        nint rahmen = ObjC.PoolAuf();
+        nint pool = ObjC.PoolAuf();
         try
         {
             nint daten;
@@ -109,7 +109,7 @@ internal static partial class MacDruck
         }
         finally
         {
-            ObjC.PoolZu(rahmen);
+            ObjC.PoolZu(pool);
         }
     }
 

@@ -79,8 +79,8 @@ public sealed partial class MacFenster
         if (_geschlossen) return;
         if (ObjC.Id(_fenster, SelEltern) is { } alt and not 0) ObjC.V(alt, SelKindWeg, _fenster);
         // Über dem Besitzer einordnen (NSWindowAbove).
-        if (besitzer is MacFenster mackbiegen && !mackbiegen._geschlossen)
-            ObjC.V(mackbiegen._fenster, SelKind, _fenster, (nint)1);
+        if (besitzer is MacFenster besitzerFenster && !besitzerFenster._geschlossen)
+            ObjC.V(besitzerFenster._fenster, SelKind, _fenster, (nint)1);
     }
 
     public void Sperre(bool gesperrt)
@@ -153,12 +153,12 @@ public sealed partial class MacFenster
         PruefeThread();
         if (_geschlossen || flaeche.Breite == 0 || flaeche.Hoehe == 0) return;
         if (!Kontext(flaeche.Breite, flaeche.Hoehe, out var neu)) return;
-        var siTopf = new Span<uint>(ObjC.BitmapDaten(_kontext), _kontextB * _kontextH);
+        var ziel = new Span<uint>(ObjC.BitmapDaten(_kontext), _kontextB * _kontextH);
         if (neu)
-            Pixelkopie.Kopiere(flaeche, flaeche.Gesamt, siTopf, _kontextB, _kontextH, false);
+            Pixelkopie.Kopiere(flaeche, flaeche.Gesamt, ziel, _kontextB, _kontextH, false);
         else
             foreach (var bereich in geaendert)
-                Pixelkopie.Kopiere(flaeche, bereich, siTopf, _kontextB, _kontextH, false);
+                Pixelkopie.Kopiere(flaeche, bereich, ziel, _kontextB, _kontextH, false);
         var frisch = ObjC.BildAusKontext(_kontext);
         ObjC.V(_layer, SelInhaltBild, frisch);
         ObjC.BildFrei(frisch);

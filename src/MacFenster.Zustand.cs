@@ -203,35 +203,35 @@ public sealed partial class MacFenster
     private static nuint Betreten(nint selbst, nint cmd, nint info)
     {
         try { return MacKlassen.FensterVon(selbst)?.Darueber(info, betreten: true) ?? 0; }
-        catch (Exception feller) { MacKlassen.Fange(feller); return 0; }
+        catch (Exception fehler) { MacKlassen.Fange(fehler); return 0; }
     }
 
     [UnmanagedCallersOnly]
     private static nuint Aktualisiert(nint selbst, nint cmd, nint info)
     {
         try { return MacKlassen.FensterVon(selbst)?.Darueber(info, betreten: false) ?? 0; }
-        catch (Exception feller) { MacKlassen.Fange(feller); return 0; }
+        catch (Exception fehler) { MacKlassen.Fange(fehler); return 0; }
     }
 
     [UnmanagedCallersOnly]
     private static void Verlassen(nint selbst, nint cmd, nint info)
     {
         try { MacKlassen.FensterVon(selbst)?.Gib(EingabeEreignis.Ablage(EingabeArt.AblageVerlassen, default, null, DragDropEffects.None, ModifierKeys.None, Jetzt)); }
-        catch (Exception feller) { MacKlassen.Fange(feller); }
+        catch (Exception fehler) { MacKlassen.Fange(fehler); }
     }
 
     [UnmanagedCallersOnly]
     private static byte Vorbereiten(nint selbst, nint cmd, nint info)
     {
         try { return 1; }
-        catch (Exception feller) { MacKlassen.Fange(feller); return 0; }
+        catch (Exception fehler) { MacKlassen.Fange(fehler); return 0; }
     }
 
     [UnmanagedCallersOnly]
     private static byte Ablegen(nint selbst, nint cmd, nint info)
     {
         try { return MacKlassen.FensterVon(selbst)?.LegeAb(info) == true ? (byte)1 : (byte)0; }
-        catch (Exception feller) { MacKlassen.Fange(feller); return 0; }
+        catch (Exception fehler) { MacKlassen.Fange(fehler); return 0; }
     }
 
     /// <summary>
@@ -242,14 +242,14 @@ public sealed partial class MacFenster
     private static nuint QuellMaske(nint selbst, nint cmd, nint sitzung, nint kontext)
     {
         try { return MacKlassen.FensterVon(selbst)?._hinaus is { } v ? MacZiehen.Maske(v.wirkung) : 0; }
-        catch (Exception feller) { MacKlassen.Fange(feller); return 0; }
+        catch (Exception fehler) { MacKlassen.Fange(fehler); return 0; }
     }
 
     [UnmanagedCallersOnly]
     private static void SitzungEnde(nint selbst, nint cmd, nint sitzung, CGPoint punkt, nuint operation)
     {
         try { MacKlassen.FensterVon(selbst)?.ZiehenBeendet(operation); }
-        catch (Exception feller) { MacKlassen.Fange(feller); }
+        catch (Exception fehler) { MacKlassen.Fange(fehler); }
     }
 
     /// <summary>

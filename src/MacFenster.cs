@@ -64,9 +64,9 @@ public sealed partial class MacFenster : IHostWindow, IDisposable, IZwischenabla
         {
             return Task.FromCanceled<bool>(new CancellationToken(canceled: true));
         }
-        catch (Exception feller)
+        catch (Exception fehler)
         {
-            return Task.FromException<bool>(feller);
+            return Task.FromException<bool>(fehler);
         }
     }
 

@@ -93,7 +93,7 @@ internal sealed class MacPipette : IPipette
         var raum = ObjC.Id(ObjC.Klasse("NSColorSpace"), SelRaum);
         // Converting to sRGB first is needed because the component accessors require an RGB
         // colour. If the conversion fails, the result is null.
-        var sicht = ObjC.Id(farbe, SelInRaum, raum);
-        return sicht == 0 ? null : MacPipettenplan.Farbe(ObjC.D(sicht, SelRot), ObjC.D(sicht, SelGruen), ObjC.D(sicht, SelBlau));
+        var umgerechnet = ObjC.Id(farbe, SelInRaum, raum);
+        return umgerechnet == 0 ? null : MacPipettenplan.Farbe(ObjC.D(umgerechnet, SelRot), ObjC.D(umgerechnet, SelGruen), ObjC.D(umgerechnet, SelBlau));
     }
 }

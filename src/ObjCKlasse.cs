@@ -49,11 +49,11 @@ internal static class ObjCKlasse
 
         foreach (string p in protokolle)
         {
-            nint namensplatz = ObjC.Protokoll(p);
+            nint protokoll = ObjC.Protokoll(p);
             // Unknown protocol names are skipped without error.
-            if (namensplatz != 0)
+            if (protokoll != 0)
             {
-                ObjC.FuegeProtokollHinzu(klasse, namensplatz);
+                ObjC.FuegeProtokollHinzu(klasse, protokoll);
             }
         }
 
