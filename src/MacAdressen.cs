@@ -52,7 +52,7 @@ internal static partial class MacAdressen
     {
       if (!OperatingSystem.IsMacOS() || urls == 0) return;
       // Only the first 64 links are read, even when more are passed.
-      var anzahl = Math.Min(ObjC.U(urls, ObjC.Sel("count")), (nuint)64);
+      var anzahl = Math.Min(ObjC.U(urls, ObjC.Sel("count")), 64);
       var ergebnis = new List<string>();
       for (nuint i = 0; i < anzahl; i++)
       {

@@ -772,8 +772,8 @@ internal static partial class MacBarriere
                 Fuehre(
                     selbst,
                     BarriereAktion.TextauswahlSetzen,
-                    Math.Min(bereich.Anfang, (nuint)int.MaxValue),
-                    Math.Min(bereich.Laenge, (nuint)int.MaxValue));
+                    Math.Min(bereich.Anfang, int.MaxValue),
+                    Math.Min(bereich.Laenge, int.MaxValue));
             }
         }
         catch (Exception e) { Fange(e); }

@@ -20,7 +20,7 @@ public sealed partial class MacFenster
         PruefeThread();
         if (_geschlossen || _sichtbar) return;
         _sichtbar = true;
-        ObjC.V(_fenster, SelZeige, (nint)0);
+        ObjC.V(_fenster, SelZeige, 0);
         ObjC.VBool(ObjC.Id(AppKitKlassen.NSApplication, SelGeteilt), SelAktiviere, 1);
         // Der vor dem Anzeigen gewünschte Zustand wird jetzt umgesetzt.
         if (_gewuenscht != WindowState.Normal) SetzeZustand(_gewuenscht);
@@ -53,22 +53,22 @@ public sealed partial class MacFenster
         // Ein verborgenes Fenster übernimmt den Zustand erst beim Anzeigen.
         if (!_sichtbar) return;
         // Vollbild wird umgeschaltet, wenn gewünschter und aktueller Vollbildstand abweichen.
-        if (MacZustand.Umschalten(zustand, (ObjC.U(_fenster, SelStil) & 16384) != 0)) ObjC.V(_fenster, SelVollbild, (nint)0);
+        if (MacZustand.Umschalten(zustand, (ObjC.U(_fenster, SelStil) & 16384) != 0)) ObjC.V(_fenster, SelVollbild, 0);
         if (zustand == WindowState.Fullscreen) return;
         var minimiert = ObjC.B(_fenster, SelMinimiert) != 0;
         var gezoomt = ObjC.B(_fenster, SelGezoomt) != 0;
         switch (zustand)
         {
             case WindowState.Minimized:
-                if (!minimiert) ObjC.V(_fenster, SelMinimiere, (nint)0);
+                if (!minimiert) ObjC.V(_fenster, SelMinimiere, 0);
                 break;
             case WindowState.Maximized:
-                if (minimiert) ObjC.V(_fenster, SelEntminimiere, (nint)0);
-                if (!gezoomt) ObjC.V(_fenster, SelZoom, (nint)0);
+                if (minimiert) ObjC.V(_fenster, SelEntminimiere, 0);
+                if (!gezoomt) ObjC.V(_fenster, SelZoom, 0);
                 break;
             case WindowState.Normal:
-                if (minimiert) ObjC.V(_fenster, SelEntminimiere, (nint)0);
-                if (gezoomt) ObjC.V(_fenster, SelZoom, (nint)0);
+                if (minimiert) ObjC.V(_fenster, SelEntminimiere, 0);
+                if (gezoomt) ObjC.V(_fenster, SelZoom, 0);
                 break;
         }
     }
@@ -80,7 +80,7 @@ public sealed partial class MacFenster
         if (ObjC.Id(_fenster, SelEltern) is { } alt and not 0) ObjC.V(alt, SelKindWeg, _fenster);
         // Über dem Besitzer einordnen (NSWindowAbove).
         if (besitzer is MacFenster besitzerFenster && !besitzerFenster._geschlossen)
-            ObjC.V(besitzerFenster._fenster, SelKind, _fenster, (nint)1);
+            ObjC.V(besitzerFenster._fenster, SelKind, _fenster, 1);
     }
 
     public void Sperre(bool gesperrt)
@@ -94,7 +94,7 @@ public sealed partial class MacFenster
         PruefeThread();
         if (_geschlossen || !_sichtbar) return;
         ObjC.VBool(ObjC.Id(AppKitKlassen.NSApplication, SelGeteilt), SelAktiviere, 1);
-        ObjC.V(_fenster, SelZeige, (nint)0);
+        ObjC.V(_fenster, SelZeige, 0);
     }
 
     /// <summary>
@@ -172,7 +172,7 @@ public sealed partial class MacFenster
         if (_kontext != 0) ObjC.KontextFrei(_kontext);
         if (_farbraum == 0) _farbraum = ObjC.Srgb();
         // Alpha vormultipliziert vorn, 32 Bit Little Endian (BGRA).
-        _kontext = ObjC.BitmapKontext(null, (nuint)breite, (nuint)hoehe, (nuint)8,
+        _kontext = ObjC.BitmapKontext(null, (nuint)breite, (nuint)hoehe, 8,
                                       (nuint)breite * 4, _farbraum, 8194u);
         _kontextB = breite; _kontextH = hoehe; neu = true;
         return _kontext != 0;

@@ -177,8 +177,8 @@ public sealed partial class MacFenster
     private static double Bildschirmhoehe()
     {
         var bildschirme = ObjC.Id(ObjC.Klasse("NSScreen"), SelBildschirme);
-        if (bildschirme == 0 || (nint)ObjC.U(bildschirme, SelAnzahlLage) == 0) return 0d;
-        return ObjC.Rechteck(ObjC.Id(bildschirme, SelAnStelle, (nint)0),
+        if (bildschirme == 0 || ObjC.U(bildschirme, SelAnzahlLage) == 0) return 0d;
+        return ObjC.Rechteck(ObjC.Id(bildschirme, SelAnStelle, 0),
                              SelFrame).Groesse.Hoehe;
     }
 
@@ -291,7 +291,7 @@ public sealed partial class MacFenster
             var eintraege = ObjC.Id(ablage, SelEintraege);
             var urls = new StringBuilder();
             string? text = null, html = null;
-            var anzahl = eintraege == 0 ? 0u : (nuint)Math.Min(ObjC.U(eintraege, SelAnzahl), 10_000);
+            var anzahl = eintraege == 0 ? 0u : Math.Min(ObjC.U(eintraege, SelAnzahl), 10_000);
             for (var i = 0u; i < anzahl; i++)
             {
                 var eintrag = ObjC.Id(eintraege, SelAn, (nint)i);

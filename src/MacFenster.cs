@@ -112,7 +112,7 @@ public sealed partial class MacFenster : IHostWindow, IDisposable, IZwischenabla
         // Stil: Titel, Schließen, Verkleinern, Größe ändern; gepuffert.
         _fenster = ObjC.IdFenster(
             ObjC.Id(ObjC.Klasse("NSWindow"), SelAlloc),
-            SelInitFenster, rahmen, (nuint)15, (nuint)2, 0);
+            SelInitFenster, rahmen, 15, 2, 0);
         if (_fenster == 0) throw new InvalidOperationException("NSWindow ließ sich nicht anlegen.");
 
         // Beim Schließen bleibt das NSWindow-Objekt bestehen: seine Freigabe regelt dieses Objekt selbst.
@@ -135,7 +135,7 @@ public sealed partial class MacFenster : IHostWindow, IDisposable, IZwischenabla
         // Betreten/Verlassen, Bewegung, Zeigeraktualisierung, immer aktiv, sichtbare Fläche.
         var verfolgung = ObjC.IdVerfolgung(
             ObjC.Id(ObjC.Klasse("NSTrackingArea"), SelAlloc), SelVerfolgung, default,
-            (nuint)647, _ansicht, 0);
+            647, _ansicht, 0);
         ObjC.V(_ansicht, SelVerfolgen, verfolgung);
         ObjC.Frei(verfolgung);
         ObjC.V(_fenster, SelMitte);
@@ -207,7 +207,7 @@ public sealed partial class MacFenster : IHostWindow, IDisposable, IZwischenabla
 
     internal void FrageSchliessen()
     {
-        if (!_geschlossen) ObjC.V(_fenster, SelSchliessenFragen, (nint)0);
+        if (!_geschlossen) ObjC.V(_fenster, SelSchliessenFragen, 0);
     }
 
     bool IPipette.KannWaehlen => !_geschlossen && MacPipette.Prozess.KannWaehlen;
@@ -244,7 +244,7 @@ public sealed partial class MacFenster : IHostWindow, IDisposable, IZwischenabla
         if (_farbraum != 0) ObjC.FarbraumFrei(_farbraum);
         _zeiger.Dispose();
         _kontext = _farbraum = 0;
-        ObjC.V(_fenster, SelSetzeDelegat, (nint)0);
+        ObjC.V(_fenster, SelSetzeDelegat, 0);
         MacKlassen.Vergiss(_ansicht, _delegat);
         MacBarriere.Vergiss(this);
         _host.FensterZu(this);
