@@ -29,14 +29,6 @@ internal static partial class MacBarriere
         public static readonly nint Ganz = ObjC.Sel("numberWithInteger:");
     }
 
-    /// <summary>
-    /// These are bit masks over Zustand and Muster and must match the values of those enums.
-    /// </summary>
-    private const int ZustandAktiv = 1;
-    private const int ZustandGewaehlt = 8;
-    private const int MusterWert = 32;
-    private const int MusterZahlenwert = 64;
-
     // NSAccessibility ist in AppKit, NSNumber in Foundation.
     [LibraryImport("/System/Library/Frameworks/AppKit.framework/AppKit", EntryPoint = "NSAccessibilityPostNotification")]
     private static partial void Mitteilung(nint element, nint name);
@@ -570,7 +562,7 @@ internal static partial class MacBarriere
     {
         try
         {
-            return Lies(selbst) is var (_, k, _) && ((int)k.Zustand & ZustandAktiv) != 0 ? (byte)1 : (byte)0;
+            return Lies(selbst) is var (_, k, _) && (k.Zustand & AutomationZustand.Aktiv) != 0 ? (byte)1 : (byte)0;
         }
         catch (Exception e) { Fange(e); return 0; }
     }
@@ -590,7 +582,7 @@ internal static partial class MacBarriere
     {
         try
         {
-            return Lies(selbst) is var (_, k, _) && ((int)k.Zustand & ZustandGewaehlt) != 0
+            return Lies(selbst) is var (_, k, _) && (k.Zustand & AutomationZustand.Gewaehlt) != 0
                 ? (byte)1
                 : (byte)0;
         }
@@ -725,9 +717,9 @@ internal static partial class MacBarriere
                 return;
             // The number pattern is checked first. A node with both patterns is set as a number,
             // not as text.
-            if (((int)k.Muster & MusterZahlenwert) != 0)
+            if ((k.Muster & AutomationMuster.BereichWert) != 0)
                 Fuehre(selbst, BarriereAktion.Zuweisen, ObjC.D(wert, S.Doppelt));
-            else if (((int)k.Muster & MusterWert) != 0)
+            else if ((k.Muster & AutomationMuster.Wert) != 0)
                 Fuehre(selbst, BarriereAktion.Zuweisen, text: ObjC.LiesText(wert, 65536));
             // sonst: nur lesbar
         }

@@ -164,7 +164,7 @@ internal static class MacBarriereUebersetzung
             return (MacWertArt.Zahl, "", (k.Zustand & AutomationZustand.Markiert) != 0 ? 1 : 0);
         }
         // Art 0 means empty: no string and no number.
-        return (0, "", 0);
+        return (MacWertArt.Keiner, "", 0);
     }
 
     public static (double Von, double Bis) Grenzen(BarriereKnoten k) => (k.Bereich.Minimum, k.Bereich.Maximum);

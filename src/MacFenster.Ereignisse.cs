@@ -53,7 +53,7 @@ public sealed partial class MacFenster
         // Ein verborgenes Fenster übernimmt den Zustand erst beim Anzeigen.
         if (!_sichtbar) return;
         // Vollbild wird umgeschaltet, wenn gewünschter und aktueller Vollbildstand abweichen.
-        if (MacZustand.Umschalten(zustand, (ObjC.U(_fenster, SelStil) & 16384) != 0)) ObjC.V(_fenster, SelVollbild, 0);
+        if (MacZustand.Umschalten(zustand, (ObjC.U(_fenster, SelStil) & MacZustand.StilVollbild) != 0)) ObjC.V(_fenster, SelVollbild, 0);
         if (zustand == WindowState.Fullscreen) return;
         var minimiert = ObjC.B(_fenster, SelMinimiert) != 0;
         var gezoomt = ObjC.B(_fenster, SelGezoomt) != 0;
@@ -173,7 +173,7 @@ public sealed partial class MacFenster
         if (_farbraum == 0) _farbraum = ObjC.Srgb();
         // Alpha vormultipliziert vorn, 32 Bit Little Endian (BGRA).
         _kontext = ObjC.BitmapKontext(null, (nuint)breite, (nuint)hoehe, 8,
-                                      (nuint)breite * 4, _farbraum, 8194u);
+                                      (nuint)breite * 4, _farbraum, ObjC.BgraVormultipliziert);
         _kontextB = breite; _kontextH = hoehe; neu = true;
         return _kontext != 0;
     }
@@ -211,7 +211,7 @@ public sealed partial class MacFenster
         _mausDrin = eingabeart != EingabeArt.Verlassen;
         var taste = eingabeart is EingabeArt.Abwaerts or EingabeArt.Aufwaerts
                     ? MacEingabe.Knopf(ObjC.L(ereignis, SelKnopf)) : ZeigerTasten.None;
-        Gib(EingabeEreignis.Zeiger(eingabeart, 1, ZeigerArt.Maus, lage, gedrueckt, taste,
+        Gib(EingabeEreignis.Zeiger(eingabeart, MacEingabe.MausId, ZeigerArt.Maus, lage, gedrueckt, taste,
                                    marken, Jetzt, gedrueckt == ZeigerTasten.None ? 0f : 0.5f));
     }
 
@@ -220,7 +220,7 @@ public sealed partial class MacFenster
         var (x, y) = MacEingabe.Rad(ObjC.D(ereignis, SelDx), ObjC.D(ereignis, SelDy),
                                     ObjC.B(ereignis, SelPraezise) != 0);
         if (x == 0 && y == 0) return;
-        Gib(EingabeEreignis.Rad(1, LageIm(ereignis), x, y,
+        Gib(EingabeEreignis.Rad(MacEingabe.MausId, LageIm(ereignis), x, y,
                                 MacEingabe.Modifikatoren(ObjC.U(ereignis, SelFlags)), Jetzt));
     }
 

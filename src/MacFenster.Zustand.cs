@@ -368,7 +368,7 @@ public sealed partial class MacFenster
         v.quelle.TrySetResult(MacZiehen.Wirkungen(operation) & v.wirkung);
         var lage = ObjC.Punkt(_ansicht, SelUmrechnen,
             ObjC.Punkt(_fenster, ObjC.Sel("mouseLocationOutsideOfEventStream")), 0);
-        Gib(EingabeEreignis.Zeiger(EingabeArt.Aufwaerts, 1, ZeigerArt.Maus, new Point(lage.X, lage.Y),
+        Gib(EingabeEreignis.Zeiger(EingabeArt.Aufwaerts, MacEingabe.MausId, ZeigerArt.Maus, new Point(lage.X, lage.Y),
             ZeigerTasten.None, ZeigerTasten.Links, ModifierKeys.None, Jetzt, 0.5f));
     }
 }

@@ -130,7 +130,7 @@ public sealed partial class MacFenster : IHostWindow, IDisposable, IZwischenabla
         ObjC.V(_fenster, SelSetzeInhalt, _ansicht);
         ObjC.V(_fenster, SelSetzeDelegat, _delegat);
         // Vollbild-fähig.
-        ObjC.V(_fenster, SelSammlung, (nint)128);
+        ObjC.V(_fenster, SelSammlung, MacZustand.SammlungVollbildPrimaer);
         ObjC.VBool(_fenster, SelMausBewegung, 1);
         // Betreten/Verlassen, Bewegung, Zeigeraktualisierung, immer aktiv, sichtbare Fläche.
         var verfolgung = ObjC.IdVerfolgung(

@@ -177,7 +177,7 @@ public sealed class MacHost : IWellavikHost, IFensterHost
             // Stores the result as the known state, so every read also resets the baseline
             // PruefeSystemDarstellung compares against.
             return _darstellung = new SystemDarstellung(farbe, MacDarstellung.IstDunkel(name),
-                kontrast, "SF Pro", null, bewegungGemindert);
+                kontrast, MacDarstellung.Systemschrift, null, bewegungGemindert);
         }
         finally { ObjC.PoolZu(topf); }
     }
@@ -233,8 +233,7 @@ public sealed class MacHost : IWellavikHost, IFensterHost
             // the managed stack.
             Ausnahmefalle.WirfAusstehende();
 
-            nint modus = ObjC.Konstante(
-                "/System/Library/Frameworks/Foundation.framework/Foundation", "NSDefaultRunLoopMode");
+            nint modus = ObjC.Konstante(ObjC.Foundation, "NSDefaultRunLoopMode");
             // Each pass gets its own pool, otherwise autoreleased event objects would pile up for
             // the whole run.
             while (_fenster.Count > 0)

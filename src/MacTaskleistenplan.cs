@@ -56,12 +56,12 @@ internal static class MacTaskleistenplan
     public readonly record struct Anwendungseintrag(
         string Titel, string Selektor, string Taste, nuint Umschalter);
     /// <summary>
-    /// 1572864 is Option (524288) plus Command (1048576), so both keys must be held with h.
+    /// Hiding the others takes Option plus Command, so both keys must be held with h.
     /// </summary>
     public static Anwendungseintrag[] Anwendungsmenue(string name) =>
     [
         new($"{name} ausblenden", "hide:", "h", Befehlstaste),
-        new("Andere ausblenden", "hideOtherApplications:", "h", 1572864 /* option+command */),
+        new("Andere ausblenden", "hideOtherApplications:", "h", Wahltaste | Befehlstaste),
         new("Alle einblenden", "unhideAllApplications:", "", 0),
         new("", "", "", 0),
         new($"{name} beenden", "wellavikBeenden:", "q", Befehlstaste)

@@ -12,7 +12,6 @@ internal static partial class ObjC {
 	private const string Objc = "/usr/lib/libobjc.A.dylib";
 	private const string Cg = "/System/Library/Frameworks/CoreGraphics.framework/CoreGraphics";
 	private const string System = "/usr/lib/libSystem.B.dylib";
-	private const string Objc2 = "/usr/lib/libobjc.A.dylib";
 	public const string Foundation = "/System/Library/Frameworks/Foundation.framework/Foundation";
 	public const string AppKit = "/System/Library/Frameworks/AppKit.framework/AppKit";
 
@@ -33,7 +32,7 @@ internal static partial class ObjC {
 	/// Call only after methods and protocols are added; instance variables cannot be added once the
 	/// class is registered.
 	/// </summary>
-	[DllImport(Objc2, EntryPoint = "objc_registerClassPair", ExactSpelling = true)]
+	[DllImport(Objc, EntryPoint = "objc_registerClassPair", ExactSpelling = true)]
 	public static extern void RegistriereKlasse(nint klasse);
 
 	[DllImport(Objc, EntryPoint = "class_addProtocol", ExactSpelling = true)]
