@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Runtime.Versioning;
-using Wellavik.UI;
-using Wellavik.UI.Graphics;
 namespace Wellavik.UI.Hosts.MacOS;
 
 /// <summary>

@@ -1,7 +1,6 @@
 namespace Wellavik.UI.Hosts.MacOS;
 
 using System.Buffers;
-using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Runtime.Versioning;
 using Wellavik.UI.Automation;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Wellavik.UI.Automation;
-using Wellavik.UI.Controls;
 using Wellavik.UI.Hosts.Barriere;
 using Wellavik.UI.Media;
 

@@ -104,7 +104,6 @@ public sealed partial class MacFenster
     private static readonly nint SelAnzahl = ObjC.Sel("count");
     private static readonly nint SelAn = ObjC.Sel("objectAtIndex:");
     private static readonly nint SelTextFuer = ObjC.Sel("stringForType:");
-    private static readonly nint SelMarken = ObjC.Sel("modifierFlags");
     private static readonly nint SelSetzeText = ObjC.Sel("setString:forType:");
     private static readonly nint SelMitSchreiber = ObjC.Sel("initWithPasteboardWriter:");
     private static readonly nint SelRahmen = ObjC.Sel("setDraggingFrame:contents:");

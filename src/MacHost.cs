@@ -1,7 +1,6 @@
 using System.Runtime.InteropServices;
 using System.Runtime.Versioning;
 using Wellavik.UI.Controls;
-using Wellavik.UI.Dienste;
 using Wellavik.UI.Hosts.Plattform;
 using Wellavik.UI.Media;
 using Wellavik.UI.Threading;

@@ -14,11 +14,9 @@ internal sealed partial class MacMedienAnsicht : MacSystemansicht, IMedienAnsich
 
     private static readonly nint SelAlloc = ObjC.Sel("alloc");
     private static readonly nint SelInitFrame = ObjC.Sel("initWithFrame:");
-    private static readonly nint SelPlayerWithUrl = ObjC.Sel("playerWithURL:");
     private static readonly nint SelUrlWithString = ObjC.Sel("URLWithString:");
     private static readonly nint SelSetPlayer = ObjC.Sel("setPlayer:");
     private static readonly nint SelControls = ObjC.Sel("setControlsStyle:");
-    private static readonly nint SelPlay = ObjC.Sel("play");
     private static readonly nint SelPause = ObjC.Sel("pause");
     private static readonly nint SelCurrentTime = ObjC.Sel("currentTime");
     private static readonly nint SelSeek = ObjC.Sel("seekToTime:");
