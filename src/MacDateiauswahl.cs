@@ -52,8 +52,7 @@ internal sealed partial class MacDateiauswahl(nint fenster) : IDateiauswahl
 
     public async Task<IReadOnlyList<Datei>> OeffneAsync(DateiOeffnenOptionen optionen, CancellationToken abbruch = default)
     {
-        var geprueft = optionen.Geprueft();
-        var pfade = await Laufe(MacDateiplan.Oeffnen(geprueft), abbruch).ConfigureAwait(true);
+        var pfade = await Laufe(MacDateiplan.Oeffnen(optionen.Geprueft()), abbruch).ConfigureAwait(true);
         return [.. pfade.Select(p => new Pfaddatei(p))];
     }
 
@@ -187,8 +186,7 @@ internal sealed partial class MacDateiauswahl(nint fenster) : IDateiauswahl
         // selectable.
         if (plan.Typkennungen.Count + plan.Endungen.Count > 0)
         {
-            var typen = Typen(plan);
-            ObjC.V(panel, SelTypen, typen);
+            ObjC.V(panel, SelTypen, Typen(plan));
         }
     }
 
