@@ -14,7 +14,7 @@ public static class Ersatz
     /// </summary>
     public static string Lauf(string bedienung, Action<MacHost> start)
     {
-        // Der Testthread gilt als Hauptthread (entwurf.md: IstHauptthread ist für Tests austauschbar).
+        // Der Testthread gilt als Hauptthread (MacRegeln.IstHauptthread ist für Tests austauschbar).
         MacRegeln.IstHauptthread = () => true;
         Environment.SetEnvironmentVariable("MACOS_BEDIENUNG", null);
         var (ein, aus) = (Console.In, Console.Out);
